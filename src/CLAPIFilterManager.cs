@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.IO;
+
+namespace LorbeVan.CLProfiler
+{
+    public class CLAPIFilterManager
+    {
+        private Dictionary<CL_FUNC_TYPE, Object> apiFilterSet = new Dictionary<CL_FUNC_TYPE, Object>();
+
+        public CLAPIFilterManager(string filename)
+        {
+            this.APIFilterFile = filename;
+        }
+
+        #region Public Properties
+
+        public bool Enabled
+        {
+            get
+            {
+                return this.apiFilterSet.Count > 0;
+            }
+        }
+
+        public string APIFilterFile
+        {
+            get;
+            private set;
+        }
+
+        #endregion
+
+        #region Public Functions
+
+        public bool LoadAPIFilterFile()
+        {
+            try {
+                this.Clear();
+                using (StreamReader readFile = new StreamReader(this.APIFilterFile))
+                {
+                    while (!readFile.EndOfStream)
+                    {
+                        string line = readFile.ReadLine();
+                        if (!String.IsNullOrEmpty(line))
+                        {
+                            CL_FUNC_TYPE temp = CLAPIDefs.Instance.ToCLAPIType(line);
+                            if (temp != CL_FUNC_TYPE.Unknown)
+                            {
+                                this.AddAPI(temp);
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex) {
+                System.Console.Error.WriteLine(ex.StackTrace);
+                return false;
+            }
+
+            return true;
+        }
+
+        public void Save()
+        {
+            try {
+                using (StreamWriter writeFile = new StreamWriter(this.APIFilterFile, false))
+                {
+                    foreach (CL_FUNC_TYPE type in this.apiFilterSet.Keys)
+                    {
+                        string line = type.ToString();
+                        writeFile.WriteLine(line);
+                    }
+                }
+            }
+            catch (Exception ex) 
+            {
+                System.Console.Error.WriteLine(ex.StackTrace);
+            }
+        }
+
+        public void Clear()
+        {
+            this.apiFilterSet.Clear();
+        }
+
+        public void AddAPI(CL_FUNC_TYPE api)
+        {
+            if (!this.apiFilterSet.ContainsKey(api))
+            {
+                this.apiFilterSet.Add(api, null);
+            }
+        }
+
+        public bool IsInFilterList(CL_FUNC_TYPE type)
+        {
+            return this.apiFilterSet.ContainsKey(type);
+        }
+
+
+        #endregion
+
+    }
+}
