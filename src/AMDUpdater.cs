@@ -5,6 +5,7 @@ using System.IO;
 using System.Threading;
 using System.Reflection;
 using System.Diagnostics;
+using System.Windows.Forms;
 
 namespace LorbeVan.CLProfiler
 {
@@ -104,6 +105,7 @@ namespace LorbeVan.CLProfiler
         public event OnErrorEventHandler ErrorEvent;
         public event OnCheckUpdateEventHandler UpdateEvent;
         public event OnDownloadCompleteEventHandler DownloadCompleteEvent;
+        public event EventHandler ScheduleChangedEvent;
         #endregion
 
         #region ctor
@@ -123,6 +125,7 @@ namespace LorbeVan.CLProfiler
             newerVersionAvailable = false;
             lastCheckDate = new DateTime();
             LoadUserProfile();
+            InitGUI();
         }
 
         /// <summary>
@@ -139,15 +142,8 @@ namespace LorbeVan.CLProfiler
         /// <param name="currentReleaseDay">Current program released day</param>
         public AMDUpdater(string profileFile, string versionURL, int currentProVerBuild, int currentProVerMinor, int currentProVerMajor,
             int currentReleaseYear, int currentReleaseMonth, int currentReleaseDay)
+            : this(profileFile, versionURL)
         {
-            this.userProfile = profileFile;
-            this.versionInfoURL = versionURL;
-            currentInfo = new ProgramInfo();
-            LatestVersionInfo = new ProgramInfo();
-            newerVersionAvailable = false;
-            lastCheckDate = new DateTime();
-            LoadUserProfile();
-            this.nextCheckScheduleInDay = 1;
             currentInfo.ProgramVersionBuild = currentProVerBuild;
             currentInfo.ProgramVersionMajor = currentProVerMajor;
             currentInfo.ProgramVersionMinor = currentProVerMinor;
@@ -155,6 +151,18 @@ namespace LorbeVan.CLProfiler
             currentInfo.ReleaseMonth = currentReleaseMonth;
             currentInfo.ReleaseDay = currentReleaseDay;
             SaveUserProfile();
+        }
+
+        /// <summary>
+        /// Create Updater and specify user profile on disk, version info URL and the assembly whose version is the current program version
+        /// </summary>
+        /// <param name="profileFile">User profile file inlcuding path</param>
+        /// <param name="versionURL">Version info URL, when checking update
+        /// the xml config file is downloaded from this URL</param>
+        /// <param name="assembly">Assembly of the current program</param>
+        public AMDUpdater(string profileFile, string versionURL, Assembly assembly)
+            : this(profileFile, versionURL, assembly.GetName().Version.Build, assembly.GetName().Version.Minor, assembly.GetName().Version.Major, 0, 0, 0)
+        {
         }
 
         private AMDUpdater()
@@ -174,9 +182,25 @@ namespace LorbeVan.CLProfiler
             }
             set
             {
+                bool changed = nextCheckScheduleInDay != value;
                 nextCheckScheduleInDay = value;
                 //Save to profile
                 SaveUserProfile();
+                if (changed && ScheduleChangedEvent != null)
+                {
+                    ScheduleChangedEvent(this, EventArgs.Empty);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Date of the last check, DateTime.MinValue if never checked
+        /// </summary>
+        public DateTime LastCheckDate
+        {
+            get
+            {
+                return lastCheckDate;
             }
         }
 
@@ -266,10 +290,7 @@ namespace LorbeVan.CLProfiler
             {
                 if (NeedCheck())
                 {
-                    //Start check as a thread
-                    Thread th = new Thread(GetLatestVersionInfo);
-                    th.SetApartmentState(ApartmentState.STA);
-                    th.Start();
+                    ForceCheckUpdate();
                 }
                 else
                 {
@@ -287,6 +308,17 @@ namespace LorbeVan.CLProfiler
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// Get latest version info now, whatever the schedule
+        /// </summary>
+        public void ForceCheckUpdate()
+        {
+            //Start check as a thread
+            Thread th = new Thread(GetLatestVersionInfo);
+            th.SetApartmentState(ApartmentState.STA);
+            th.Start();
         }
 
         /// <summary>
@@ -326,6 +358,67 @@ namespace LorbeVan.CLProfiler
         #endregion
 
         #region Private member function
+        // Create the tray notification and wire its menu
+        private void InitGUI()
+        {
+            gui = new AMDUpdaterGUI();
+            gui.ToolStripMenuItem2.Click += (s, e) => Process.Start(LatestVersionInfo.ProgramLocation);
+            gui.ToolStripMenuItem3.Click += (s, e) =>
+            {
+                if (gui.FolderBrowserDialog1.ShowDialog() == DialogResult.OK)
+                {
+                    gui.NotifyIcon1.Visible = false;
+                    DownloadUpdate(gui.FolderBrowserDialog1.SelectedPath);
+                }
+            };
+            gui.ToolStripComboBox1.SelectedIndexChanged += (s, e) =>
+            {
+                switch (gui.ToolStripComboBox1.SelectedIndex)
+                {
+                    case 0:
+                        NextCheckScheduleInDay = 1;
+                        break;
+                    case 1:
+                        NextCheckScheduleInDay = 7;
+                        break;
+                    case 2:
+                        NextCheckScheduleInDay = 30;
+                        break;
+                    default:
+                        SkipThisBuild = true;
+                        break;
+                }
+                gui.ContextMenuStrip1.Close();
+                gui.NotifyIcon1.Visible = false;
+            };
+            gui.NotifyIcon2.Click += (s, e) => gui.NotifyIcon2.Visible = false;
+            // Remove the icons while the windowing system is still up
+            Application.ApplicationExit += (s, e) =>
+            {
+                gui.NotifyIcon1.Dispose();
+                gui.NotifyIcon2.Dispose();
+            };
+
+            // The events come from the worker threads: show the icons on the thread that created them
+            UpdateEvent += (updateNeeded, amdUpdater) =>
+            {
+                if (updateNeeded)
+                {
+                    gui.ContextMenuStrip1.BeginInvoke(new MethodInvoker(() =>
+                    {
+                        gui.NotifyIcon1.Visible = true;
+                        gui.NotifyIcon1.ShowBalloonTip(10000, gui.NotifyIcon1.Text, string.Format("{0} {1}.{2}.{3}",
+                            LatestVersionInfo.ProgramName, LatestVersionInfo.ProgramVersionMajor, LatestVersionInfo.ProgramVersionMinor, LatestVersionInfo.ProgramVersionBuild), ToolTipIcon.Info);
+                    }));
+                }
+            };
+            DownloadCompleteEvent += (filePath) => gui.ContextMenuStrip1.BeginInvoke(new MethodInvoker(() =>
+            {
+                gui.NotifyIcon2.Visible = true;
+                gui.NotifyIcon2.ShowBalloonTip(10000, gui.NotifyIcon2.Text, filePath, ToolTipIcon.Info);
+            }));
+        }
+
         //Download file from Internet
         private void Download()
         {
@@ -449,7 +542,6 @@ namespace LorbeVan.CLProfiler
                         Directory.CreateDirectory(path);
                     }
                 }
-                lastCheckDate = DateTime.Now;
                 enableCheck = true;
 
                 // Load version info from the executing application
@@ -468,7 +560,7 @@ namespace LorbeVan.CLProfiler
         }
 
         //Save user profile
-        private void SaveUserProfile()
+        public void SaveUserProfile()
         {
             XmlWriterSettings settigns = new XmlWriterSettings();
             settigns.Indent = true;
@@ -652,6 +744,9 @@ namespace LorbeVan.CLProfiler
 
         // Time period(day) until next time check
         private int nextCheckScheduleInDay;
+
+        // Tray notification of an available update
+        private AMDUpdaterGUI gui;
         #endregion
     }
 }

@@ -28,10 +28,10 @@ namespace LorbeVan.CLProfiler
 			ContextMenuStrip1.SuspendLayout();
 
 			//NotifyIcon1
-			NotifyIcon1.Text = "notifyIcon1";
+			NotifyIcon1.Text = "An update is available";
 
 			//NotifyIcon2
-			NotifyIcon2.Text = "notifyIcon2";
+			NotifyIcon2.Text = "Download completed";
 
 			//ContextMenuStrip1
 			ContextMenuStrip1.Items.AddRange(new ToolStripItem[] {

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Threading;
+using Thread = System.Threading.Thread;
 
 using System.ComponentModel.Design;
 using System.Drawing;

@@ -9,7 +9,6 @@ using EnvDTE80;
 using System.Reflection;
 using System.Diagnostics;
 using EnvDTE;
-using AMD.GDTControls.Updater;
 
 namespace LorbeVan.CLProfiler
 {

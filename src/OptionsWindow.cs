@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Reflection;
 using System.IO;
-using AMD.GDTControls.Updater;
 
 namespace LorbeVan.CLProfiler
 {

@@ -110,13 +110,14 @@ namespace LorbeVan.CLProfiler
             DTE2 dte2 = GetService(typeof(DTE)) as DTE2;
             System.Diagnostics.Debug.Assert(dte2 != null);
             string strError = string.Empty;
-            if (!SessionManager.Instance.ProfileProject(ref dte2, strSessionName, out strError))
+            Session session = null;
+            if (!SessionManager.Instance.ProfileProject(ref dte2, ProfileType.ptPerformance, out strError, out session))
             {
                 ShowWarningBox(strError);
                 return;
             }
 
-            control.AddSession(strSessionName);
+            control.AddSession(session.OutputFileName);
             
             return;
         }
@@ -156,8 +157,10 @@ namespace LorbeVan.CLProfiler
             if (control.m_listBox.SelectedItem != null)
             {
                 string strSelectedSessionName = control.m_listBox.SelectedItem.ToString();
-                Session retSession = null;
-                bool bRslt = SessionManager.Instance.GetSession(strSelectedSessionName, out retSession);
+                DTE2 dte2 = GetService(typeof(DTE)) as DTE2;
+                string strProjectName;
+                Session retSession = SolutionUtil.GetProjectName(dte2, out strProjectName) ? SessionManager.Instance.GetSession(strProjectName, strSelectedSessionName) : null;
+                bool bRslt = retSession != null;
                 System.Diagnostics.Debug.Assert(bRslt);
                 CLProfilerPackage package = (CLProfilerPackage)this.Package;
                 if (package != null)
@@ -177,7 +180,7 @@ namespace LorbeVan.CLProfiler
             Guid clsid = Guid.Empty;
             int result;
 
-            ErrorHandler.ThrowOnFailure(uiShell.ShowMessageBox(
+            Microsoft.VisualStudio.ErrorHandler.ThrowOnFailure(uiShell.ShowMessageBox(
                        0,
                        ref clsid,
                        "Stream Profiler",

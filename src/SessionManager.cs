@@ -20,6 +20,7 @@ using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 
 using System.Diagnostics;
+using Process = System.Diagnostics.Process;
 
 namespace LorbeVan.CLProfiler
 {
@@ -472,8 +473,6 @@ namespace LorbeVan.CLProfiler
                 return false;
             }
 
-            strPath = "\"" + strPath + "\"";
-
             // Example: the input "C:\p\Session1\cltrace.atp" gives the arguments --tracesummary
             // --atpfile "C:\p\Session1\cltrace.atp".
             string strArgs = "--tracesummary --atpfile \"" + strInputAtpFile + "\"";
@@ -517,8 +516,6 @@ namespace LorbeVan.CLProfiler
             // separator is inserted, so the directory has to end with one.
             string strOutputFile =
                 string.Format("{0}{1}_{2}_{3}_Occupancy.html", session.OutputDirectory,occInfo.KernelName, occInfo.ThreadId,callIndex);
-
-            strPath = "\"" + strPath + "\"";
 
             string strArgs = "--occupancydisplay \"" + strOccupancyInputFile + "\" --outputfile \"" + strOutputFile + "\"";
 
@@ -795,8 +792,6 @@ namespace LorbeVan.CLProfiler
                 // DLLs are looked for next to the server.
                 string strPluginDir = strPath.Substring(0, strPath.LastIndexOf('\\'));
 
-                strPath = "\""+strPath + "\"";
-
                 string strProfileTypeStr = String.Empty;
                 
 
@@ -816,7 +811,7 @@ namespace LorbeVan.CLProfiler
                     // Each enabled trace option adds its own flag. The maximum call count is
                     // passed only when it differs from 1000000, and the API filter file only when
                     // no summary page is requested.
-                    if (GlobalSettings.Instance.TraceOptions.Mode == GlobalSettings.TraceUserOptions.AgentTraceMode.Timeout)
+                    if (GlobalSettings.Instance.TraceOptions.Mode == GlobalSettings.APITraceOptions.APITraceMode.TimeOut)
                     {
                         strProfileTypeStr += " --timeout ";
 
@@ -1138,7 +1133,7 @@ namespace LorbeVan.CLProfiler
         #endregion
 
         #region private methods 
-        private Session GetSession(string projName, string fileName)
+        public Session GetSession(string projName, string fileName)
         {
             // Returns the first session in the project's bucket whose OutputFileName exactly
             // equals the given name, case included; returns null when the project or the file is

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Microsoft.VisualStudio.Shell.Interop;
 
-using AMD.GDTControls.CounterView;
 using System.Windows.Forms;
 
 namespace LorbeVan.CLProfiler

@@ -36,6 +36,7 @@ namespace LorbeVan.CLProfiler
             this.wrapperControl.SourceNavigationRequestEvent += new OnSourceNavigationRequestEventHandler(this.WrapperControl_SourceNavigationRequestEvent);
             this.wrapperControl.SymbolInfoRequestEvent += new OnSymbolInfoRequestEventHandler(this.WrapperControl_SymbolInfoRequestEvent);
             this.wrapperControl.ShowOccupancyEvent += new OnShowOccupancy(WrapperControl_ShowOccupancyEvent);
+            this.wrapperControl.InvalidTimestampEvent += new OnInvalidTimestampEventHandler(this.WrapperControl_InvalidTimestampEvent);
         }
 
         public Session CurrentSession

@@ -439,6 +439,10 @@ namespace LorbeVan.CLProfiler
             {
                 sb.Append(strArgs);
             }
+            else if( 0 != iLastIndex )
+            {   // the text after the last closing quote
+                sb.Append(strArgs.Substring(iLastIndex + 1));
+            }
 
             return "\"" + sb + "\"";
 

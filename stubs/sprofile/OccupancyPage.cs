@@ -1,0 +1,72 @@
+/*
+ * Part of the stand-in for the profiler server (sprofile.exe): the kernel occupancy page of
+ * --occupancydisplay IN --outputfile OUT. IN holds the Key=Value lines OccupancyInfo.SaveToTempFile
+ * writes (KernelName, DeviceName, the limits, Occupancy, ...); OUT is an HTML page showing the
+ * kernel's occupancy and each parameter in the order read.
+ */
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Text;
+
+namespace Sprofile
+{
+    internal static class OccupancyPage
+    {
+        public static void Write(string inputFile, string outputFile)
+        {
+            List<KeyValuePair<string, string>> parameters = new List<KeyValuePair<string, string>>();
+            Dictionary<string, string> byKey = new Dictionary<string, string>();
+            foreach (string line in File.ReadAllLines(inputFile))
+            {
+                int eq = line.IndexOf('=');
+                if (eq > 0)
+                {
+                    string key = line.Substring(0, eq).Trim();
+                    string value = line.Substring(eq + 1).Trim();
+                    parameters.Add(new KeyValuePair<string, string>(key, value));
+                    byKey[key] = value;
+                }
+            }
+
+            string kernel = Get(byKey, "KernelName");
+            string occupancy = Get(byKey, "Occupancy");
+            double percent;
+            // Written by the package in its culture; a negative value means none was computed.
+            if (double.TryParse(occupancy, NumberStyles.Float, CultureInfo.CurrentCulture, out percent))
+            {
+                occupancy = percent < 0 ? "not available" : percent.ToString("0.##", CultureInfo.CurrentCulture) + "%";
+            }
+
+            StringBuilder html = new StringBuilder();
+            html.AppendLine("<!DOCTYPE html>");
+            html.AppendLine("<html><head><meta charset=\"utf-8\"><title>" + E(kernel) + " Kernel Occupancy</title>");
+            html.AppendLine("<style>body{font-family:sans-serif;font-size:small}table{border-collapse:collapse}"
+                + "th,td{border:1px solid #999;padding:2px 6px;text-align:left}th{background:#ddd}</style></head><body>");
+            html.AppendLine("<h2>Kernel Occupancy: " + E(kernel) + "</h2>");
+            html.AppendLine("<p>Device: " + E(Get(byKey, "DeviceName")) + "</p>");
+            html.AppendLine("<p><b>Occupancy: " + E(occupancy) + "</b></p>");
+            html.AppendLine("<table><tr><th>Parameter</th><th>Value</th></tr>");
+            foreach (KeyValuePair<string, string> parameter in parameters)
+            {
+                html.AppendLine("<tr><td>" + E(parameter.Key) + "</td><td>" + E(parameter.Value) + "</td></tr>");
+            }
+            html.AppendLine("</table></body></html>");
+
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputFile)));
+            File.WriteAllText(outputFile, html.ToString());
+        }
+
+        private static string Get(Dictionary<string, string> byKey, string key)
+        {
+            string value;
+            return byKey.TryGetValue(key, out value) ? value : string.Empty;
+        }
+
+        private static string E(string text)
+        {
+            return WebUtility.HtmlEncode(text);
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace LorbeVan.CLProfiler.Tests
+{
+    public class SessionManagerTests : IDisposable
+    {
+        private readonly string folder;
+
+        public SessionManagerTests()
+        {
+            folder = Path.Combine(Path.GetTempPath(), "clp-sm-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+            SessionManager.Instance.Clear();
+        }
+
+        public void Dispose()
+        {
+            SessionManager.Instance.Clear();
+            Directory.Delete(folder, true);
+        }
+
+        private string WriteCounterFile(string name)
+        {
+            string file = folder + name;
+            File.WriteAllLines(file, new[]
+            {
+                "#ProfilerVersion=2.5",
+                "#Application=/tmp/vectoradd.exe",
+                "Method,ExecutionOrder,ThreadID,CallIndex,GlobalWorkSize,WorkGroupSize,Time,Wavefronts",
+                "vadd__k1_Cypress1,1,1234,5,{1024 1 1},{64 1 1},0.12,16",
+                "WriteBuffer,2,1234,6,,,0.05,",
+            });
+            return file;
+        }
+
+        [Fact]
+        public void ImportedCounterFileLoadsAsSessionWithItsRows()
+        {
+            string file = WriteCounterFile("a.csv");
+
+            Session session = SessionManager.Instance.AddSession(string.Empty, folder, file, ProfileType.ptPerformance);
+
+            Assert.True(session.IsLoaded);
+            Assert.Equal("Imported Session1", session.Name);
+            Assert.Equal("vectoradd", session.GroupName);
+            Assert.Equal(3, session.DataArray.Length);
+            Assert.StartsWith("Method,", session.DataArray[0]);
+        }
+
+        [Fact]
+        public void SessionNumberingFollowsTheHighestNameAndDropsBackOnRemove()
+        {
+            Session first = SessionManager.Instance.AddSession(string.Empty, folder, WriteCounterFile("a.csv"), ProfileType.ptPerformance);
+            Session second = SessionManager.Instance.AddSession(string.Empty, folder, WriteCounterFile("b.csv"), ProfileType.ptPerformance);
+            Assert.Equal("Imported Session2", second.Name);
+
+            string error;
+            Assert.True(SessionManager.Instance.RemoveSession(second, false, out error));
+            Session third = SessionManager.Instance.AddSession(string.Empty, folder, WriteCounterFile("c.csv"), ProfileType.ptPerformance);
+
+            Assert.Equal("Imported Session2", third.Name);
+            Assert.True(File.Exists(second.OutputFileName));
+        }
+    }
+}
