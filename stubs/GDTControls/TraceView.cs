@@ -399,9 +399,7 @@ namespace AMD.GDTControls.TraceView
                     DataGridViewColumn column;
                     if (attribute.IsLinkColumn)
                     {
-                        DataGridViewLinkColumn link = new DataGridViewLinkColumn();
-                        link.TrackVisitedState = false;
-                        column = link;
+                        column = new DataGridViewLinkColumn();
                     }
                     else
                     {
@@ -413,6 +411,12 @@ namespace AMD.GDTControls.TraceView
                     column.FillWeight = attribute.ColumnFillWeight > 0 ? attribute.ColumnFillWeight : 100;
                     column.SortMode = DataGridViewColumnSortMode.NotSortable;
                     Grid.Columns.Add(column);
+                    if (attribute.IsLinkColumn)
+                    {
+                        // Set once the column is in the grid: Mono's setter walks the grid's rows.
+                        ((DataGridViewLinkColumn)column).TrackVisitedState = false;
+                    }
+
                     properties.Add(property);
                     attributes.Add(attribute);
                 }
