@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace LorbeVan.CLProfiler.Tests
+{
+    public class SettingsDialogTests
+    {
+        private static T Find<T>(Control form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true)[0];
+        }
+
+        [Fact]
+        public void OptionsOkSavesSettingsThatLoadReadsBack()
+        {
+            using (OptionsWindow options = new OptionsWindow())
+            {
+                options.Show();
+                Find<NumericUpDown>(options, "maxAPIsUpDown").Value = 4321;
+                Find<RadioButton>(options, "traceModeTimeoutRadioButton").Checked = true;
+                Find<Button>(options, "okayButton").PerformClick();
+            }
+
+            GlobalSettings.Instance.TraceOptions.MaxAPICalls = 1;
+            GlobalSettings.Instance.TraceOptions.Mode = GlobalSettings.APITraceOptions.APITraceMode.Normal;
+            GlobalSettings.Instance.Load();
+
+            Assert.Equal(4321u, GlobalSettings.Instance.TraceOptions.MaxAPICalls);
+            Assert.Equal(GlobalSettings.APITraceOptions.APITraceMode.TimeOut, GlobalSettings.Instance.TraceOptions.Mode);
+        }
+
+        [Fact]
+        public void ProfileSettingSavesAndReloadsCustomSettingPerProjectAndPlatform()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "clp-ps-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string project = Path.Combine(folder, "demo.vcxproj");
+            ProfileSetting.ProfileSettingData original = new ProfileSetting.ProfileSettingData();
+            original.ApplicationPath = "/bin/true";
+            original.WorkingDirectory = folder;
+
+            using (ProfileSetting dialog = new ProfileSetting())
+            {
+                dialog.LoadDialogData(project, original, "Win32Debug", string.Empty);
+                dialog.Show();
+                Find<ComboBox>(dialog, "cmdLineArgComboBox").Text = "-n 5";
+                Find<Button>(dialog, "okeyButton").PerformClick();
+            }
+            Assert.True(File.Exists(project + ".profsetdata.xml"));
+
+            ProfileSetting.ProfileSettingData reloaded;
+            using (ProfileSetting dialog = new ProfileSetting())
+            {
+                dialog.OriginalSelected = false;
+                dialog.LoadDialogData(project, original, "Win32Debug", string.Empty);
+                dialog.GetProfileSetting(out reloaded);
+            }
+            Assert.Equal("-n 5", reloaded.CommandlineArgument);
+
+            using (ProfileSetting dialog = new ProfileSetting())
+            {
+                dialog.OriginalSelected = false;
+                dialog.LoadDialogData(project, original, "x64Debug", string.Empty);
+                dialog.GetProfileSetting(out reloaded);
+            }
+            Assert.Equal(string.Empty, reloaded.CommandlineArgument);
+            Directory.Delete(folder, true);
+        }
+    }
+}
