@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace AMD.GDTControls.Timeline
@@ -22,6 +23,7 @@ namespace AMD.GDTControls.Timeline
         private const double MinVisibleDuration = 100.0;
         private const double WheelZoomStep = 1.25;
 
+        private static readonly Dictionary<Type, bool> defaultDrawTypes = new Dictionary<Type, bool>();
         private readonly List<TimelineBranch> branches = new List<TimelineBranch>();
         private readonly List<TimelineBranch> rows = new List<TimelineBranch>();
         private readonly HScrollBar hScroll;
@@ -41,6 +43,7 @@ namespace AMD.GDTControls.Timeline
         private int vOffset;
         private int rowWidth = 1;
         private Point mouse = new Point(-1, -1);
+        private Point toolTipAnchor;
         private TimelineItem hoverItem;
         private TimelineItemToolTip hoverToolTip;
         private TimelineItem focusItem;
@@ -198,7 +201,10 @@ namespace AMD.GDTControls.Timeline
             return null;
         }
 
-        /// <summary>Zooms and scrolls so that the item and the item it focuses on fill the view.</summary>
+        /// <summary>
+        /// Zooms and scrolls so that the item fills the view, and highlights it together with the item
+        /// it focuses on (GetTimelineItemToFocus), whose row is also scrolled into view.
+        /// </summary>
         public void ZoomIn(TimelineItem item)
         {
             if (item == null)
@@ -207,8 +213,6 @@ namespace AMD.GDTControls.Timeline
             }
 
             TimelineItem focus = item.GetTimelineItemToFocus() ?? item;
-            ulong start = Math.Min(item.StartTime, focus.StartTime);
-            ulong end = Math.Max(Math.Max(item.EndTime, focus.EndTime), start);
             focusItem = item;
             focusPartner = focus != item ? focus : null;
 
@@ -216,10 +220,11 @@ namespace AMD.GDTControls.Timeline
             ExpandTo(item.Parent);
             EnsureLayout();
 
-            double duration = end - start;
-            double margin = Math.Max(duration * 0.1, MinVisibleDuration / 2);
+            ulong end = Math.Max(item.EndTime, item.StartTime);
+            double duration = end - item.StartTime;
+            double margin = Math.Max(duration * 0.05, 5);
             zoom = Clamp(TotalDuration / (duration + 2 * margin), 1.0, MaxZoom);
-            viewOffset = (double)(long)(start - rangeStart) - margin;
+            viewOffset = (double)unchecked((long)(item.StartTime - rangeStart)) - margin;
             ClampView();
 
             ScrollRowIntoView(focus.Parent);
@@ -263,7 +268,8 @@ namespace AMD.GDTControls.Timeline
             TimelineBranch parent = item.Parent;
             if (parent != null && parent.Shown)
             {
-                DrawBlock(g, item, parent.Y, false);
+                int lastPixel = int.MinValue;
+                DrawBlock(g, item, parent.Y, false, ref lastPixel);
             }
         }
 
@@ -288,14 +294,23 @@ namespace AMD.GDTControls.Timeline
                     continue;
                 }
 
+                int lastPixel = int.MinValue;
                 foreach (TimelineItem item in branch.TimelineItems)
                 {
-                    item.Draw(g);
+                    if (UsesDefaultDraw(item))
+                    {
+                        DrawBlock(g, item, branch.Y, false, ref lastPixel);
+                    }
+                    else
+                    {
+                        item.Draw(g);
+                    }
                 }
 
                 if (!branch.Expanded)
                 {
-                    DrawCollapsedItems(g, branch, branch.Y);
+                    lastPixel = int.MinValue;
+                    DrawCollapsedItems(g, branch, branch.Y, ref lastPixel);
                 }
             }
 
@@ -317,8 +332,9 @@ namespace AMD.GDTControls.Timeline
         protected override void OnMouseEnter(EventArgs e)
         {
             base.OnMouseEnter(e);
+            // The wheel goes to the focused control: take the focus when the form has it, but not from a text box.
             Form form = FindForm();
-            if (!Focused && form != null && Form.ActiveForm == form && !(form.ActiveControl is TextBoxBase))
+            if (!Focused && form != null && form.ContainsFocus && !(form.ActiveControl is TextBoxBase))
             {
                 Focus();
             }
@@ -383,15 +399,19 @@ namespace AMD.GDTControls.Timeline
         {
             base.OnMouseMove(e);
             mouse = e.Location;
-            if (dragging && e.Button == MouseButtons.Left)
+            bool dragMoved = dragging && e.Button == MouseButtons.Left;
+            if (dragMoved)
             {
                 viewOffset = dragStartOffset - (e.X - dragStartX) * VisibleDuration / rowWidth;
                 ClampView();
                 UpdateScrollBars();
             }
 
-            SetHoverItem(dragging ? null : ItemAt(e.X, e.Y));
-            Invalidate();
+            bool hoverChanged = SetHoverItem(dragMoved ? null : ItemAt(e.X, e.Y));
+            if (dragMoved || hoverChanged || pivotMouseTracking)
+            {
+                Invalidate();
+            }
         }
 
         protected override void OnMouseLeave(EventArgs e)
@@ -705,23 +725,43 @@ namespace AMD.GDTControls.Timeline
             return null;
         }
 
-        private void SetHoverItem(TimelineItem item)
+        /// <summary>Sets the hovered item and collects its tooltip, anchored at the mouse; true when it changed.</summary>
+        private bool SetHoverItem(TimelineItem item)
         {
             if (item == hoverItem)
             {
-                return;
+                return false;
             }
 
             hoverItem = item;
             hoverToolTip = null;
+            toolTipAnchor = mouse;
             if (item != null)
             {
                 hoverToolTip = new TimelineItemToolTip();
                 item.GetToolTipItems(hoverToolTip);
             }
+
+            return true;
         }
 
-        private void DrawBlock(Graphics g, TimelineItem item, int rowY, bool faint)
+        /// <summary>Whether the item's type keeps the default Draw, so that the control may draw it (and skip it) itself.</summary>
+        private static bool UsesDefaultDraw(TimelineItem item)
+        {
+            Type type = item.GetType();
+            bool result;
+            if (!defaultDrawTypes.TryGetValue(type, out result))
+            {
+                MethodInfo draw = type.GetMethod("Draw", new Type[] { typeof(Graphics) });
+                result = draw != null && draw.DeclaringType == typeof(TimelineItem);
+                defaultDrawTypes[type] = result;
+            }
+
+            return result;
+        }
+
+        /// <summary>Draws a block; a block one pixel wide on the pixel lastPixel already painted is skipped.</summary>
+        private void DrawBlock(Graphics g, TimelineItem item, int rowY, bool faint, ref int lastPixel)
         {
             int left = TitleWidth;
             int right = TitleWidth + rowWidth;
@@ -731,6 +771,14 @@ namespace AMD.GDTControls.Timeline
             {
                 return;
             }
+
+            bool thin = x2 - x1 <= 1;
+            if (thin && x1 == lastPixel && item != focusItem && item != focusPartner)
+            {
+                return;
+            }
+
+            lastPixel = thin ? x1 : int.MinValue;
 
             x1 = Math.Max(x1, left - 2);
             x2 = Math.Min(x2, right + 2);
@@ -783,7 +831,7 @@ namespace AMD.GDTControls.Timeline
             }
         }
 
-        private void DrawCollapsedItems(Graphics g, TimelineBranch branch, int rowY)
+        private void DrawCollapsedItems(Graphics g, TimelineBranch branch, int rowY, ref int lastPixel)
         {
             foreach (TimelineBranch sub in branch.SubBranches)
             {
@@ -791,11 +839,11 @@ namespace AMD.GDTControls.Timeline
                 {
                     if (item.Propagatable)
                     {
-                        DrawBlock(g, item, rowY, true);
+                        DrawBlock(g, item, rowY, true, ref lastPixel);
                     }
                 }
 
-                DrawCollapsedItems(g, sub, rowY);
+                DrawCollapsedItems(g, sub, rowY, ref lastPixel);
             }
         }
 
@@ -875,17 +923,17 @@ namespace AMD.GDTControls.Timeline
             double power = Math.Pow(10, Math.Floor(Math.Log10(Math.Max(raw, 1))));
             double step = raw <= power ? power : (raw <= 2 * power ? 2 * power : (raw <= 5 * power ? 5 * power : 10 * power));
             step = Math.Max(1, step);
-            if (step < 1e3)
+            if (step < 1e2)
             {
                 unit = 1;
                 unitName = "ns";
             }
-            else if (step < 1e6)
+            else if (step < 1e5)
             {
                 unit = 1e3;
                 unitName = "\u00b5s";
             }
-            else if (step < 1e9)
+            else if (step < 1e8)
             {
                 unit = 1e6;
                 unitName = "ms";
@@ -904,7 +952,7 @@ namespace AMD.GDTControls.Timeline
             double unit;
             string unitName;
             TickStep(out unit, out unitName);
-            int decimals = (int)Math.Max(0, Math.Ceiling(-Math.Log10(step / unit) + 1e-9));
+            int decimals = (int)Math.Max(0, Math.Ceiling(-Math.Log10(step / unit) - 1e-9));
             return (relative / unit).ToString("F" + decimals) + " " + unitName;
         }
 
@@ -948,7 +996,7 @@ namespace AMD.GDTControls.Timeline
                 int x = TitleWidth + (int)Math.Round((t - viewOffset) * rowWidth / VisibleDuration);
                 bool major = Math.Abs(t / step - Math.Round(t / step)) < 1e-6;
                 g.DrawLine(Pens.DimGray, x, RulerHeight - (major ? 9 : 4), x, RulerHeight - 1);
-                if (major)
+                if (major && x >= TitleWidth)
                 {
                     g.DrawString(FormatRelativeTime(t, step), Font, Brushes.Black, x + 2, 1);
                 }
@@ -984,7 +1032,7 @@ namespace AMD.GDTControls.Timeline
 
         private void DrawToolTip(Graphics g)
         {
-            if (hoverToolTip == null || hoverToolTip.Lines.Count == 0 || mouse.X < 0)
+            if (hoverToolTip == null || hoverToolTip.Lines.Count == 0 || mouse.X < 0 || dragging)
             {
                 return;
             }
@@ -1002,16 +1050,16 @@ namespace AMD.GDTControls.Timeline
 
                 float width = nameWidth + valueWidth + 12;
                 float height = lineHeight * hoverToolTip.Lines.Count + 8;
-                float x = mouse.X + 14;
-                float y = mouse.Y + 18;
+                float x = toolTipAnchor.X + 14;
+                float y = toolTipAnchor.Y + 18;
                 if (x + width > ClientSize.Width)
                 {
-                    x = Math.Max(0, mouse.X - width - 4);
+                    x = Math.Max(0, toolTipAnchor.X - width - 4);
                 }
 
                 if (y + height > ClientSize.Height)
                 {
-                    y = Math.Max(0, mouse.Y - height - 4);
+                    y = Math.Max(0, toolTipAnchor.Y - height - 4);
                 }
 
                 g.FillRectangle(Brushes.LightYellow, x, y, width, height);

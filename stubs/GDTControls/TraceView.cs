@@ -284,6 +284,8 @@ namespace AMD.GDTControls.TraceView
                 return;
             }
 
+            // A device block stands for its API call: sync on the item it focuses on.
+            item = item.GetTimelineItemToFocus() ?? item;
             TimelineBranch branch = item.Parent;
             for (int i = 0; branch != null && i < traceTabs.Count; i++)
             {
@@ -330,10 +332,13 @@ namespace AMD.GDTControls.TraceView
                 Grid.BackgroundColor = SystemColors.Window;
                 Grid.BorderStyle = BorderStyle.None;
 
-                object first = rows.Find(delegate(object row) { return row != null; });
-                if (first != null)
+                foreach (object row in rows)
                 {
-                    AddColumns(first.GetType());
+                    if (row != null)
+                    {
+                        AddColumns(row.GetType());
+                        break;
+                    }
                 }
 
                 if (Grid.Columns.Count > 0)
@@ -386,12 +391,7 @@ namespace AMD.GDTControls.TraceView
                     }
                 }
 
-                // Declaration order: base types first, then by metadata order within a type.
-                found.Sort(delegate(PropertyInfo a, PropertyInfo b)
-                {
-                    int depth = Depth(a.DeclaringType).CompareTo(Depth(b.DeclaringType));
-                    return depth != 0 ? depth : a.MetadataToken.CompareTo(b.MetadataToken);
-                });
+                found.Sort(CompareDeclarationOrder);
 
                 foreach (PropertyInfo property in found)
                 {
@@ -420,6 +420,13 @@ namespace AMD.GDTControls.TraceView
                     properties.Add(property);
                     attributes.Add(attribute);
                 }
+            }
+
+            /// <summary>Declaration order: base types first, then metadata order within a type.</summary>
+            private static int CompareDeclarationOrder(PropertyInfo a, PropertyInfo b)
+            {
+                int depth = Depth(a.DeclaringType).CompareTo(Depth(b.DeclaringType));
+                return depth != 0 ? depth : a.MetadataToken.CompareTo(b.MetadataToken);
             }
 
             private static int Depth(Type type)
