@@ -139,8 +139,6 @@ namespace AMD.GDTControls.Timeline
             }
         }
 
-        internal event Action<TimelineItem> ItemClicked;
-
         private double TotalDuration
         {
             get
@@ -368,10 +366,6 @@ namespace AMD.GDTControls.Timeline
                 focusItem = item;
                 focusPartner = null;
                 Invalidate();
-                if (ItemClicked != null)
-                {
-                    ItemClicked(item);
-                }
             }
 
             dragging = true;

@@ -11,13 +11,10 @@ using AMD.GDTControls.Timeline;
 
 namespace AMD.GDTControls.TraceView
 {
-    /// <summary>Whether selections follow each other between the timeline and the API trace grids.</summary>
+    /// <summary>Whether selections follow each other between the timeline and the API trace grids; the package uses None.</summary>
     public enum TimelineAutoSyncMode
     {
-        None,
-        TimelineToTrace,
-        TraceToTimeline,
-        Both
+        None
     }
 
     /// <summary>Marks a public property of an API trace row type as a grid column.</summary>
@@ -121,13 +118,11 @@ namespace AMD.GDTControls.TraceView
     {
         private readonly TabControl tabs;
         private readonly List<TraceTab> traceTabs = new List<TraceTab>();
-        private bool syncing;
 
         public TraceView()
         {
             Timeline = new TimelineControl();
             Timeline.Dock = DockStyle.Fill;
-            Timeline.ItemClicked += new Action<TimelineItem>(Timeline_ItemClicked);
             Panel1.Controls.Add(Timeline);
             tabs = new TabControl();
             tabs.Dock = DockStyle.Fill;
@@ -277,29 +272,6 @@ namespace AMD.GDTControls.TraceView
             return Timeline.GetBranchByName(traceTabs[traceIndex].Page.Text, false);
         }
 
-        private void Timeline_ItemClicked(TimelineItem item)
-        {
-            if (syncing || (AutoSyncTimeline != TimelineAutoSyncMode.TimelineToTrace && AutoSyncTimeline != TimelineAutoSyncMode.Both))
-            {
-                return;
-            }
-
-            // A device block stands for its API call: sync on the item it focuses on.
-            item = item.GetTimelineItemToFocus() ?? item;
-            TimelineBranch branch = item.Parent;
-            for (int i = 0; branch != null && i < traceTabs.Count; i++)
-            {
-                if (GetTimelineBranchForTrace(i) == branch)
-                {
-                    syncing = true;
-                    tabs.SelectedTab = traceTabs[i].Page;
-                    traceTabs[i].SelectRow(branch.TimelineItems.IndexOf(item));
-                    syncing = false;
-                    return;
-                }
-            }
-        }
-
         /// <summary>One API trace tab: its grid (in virtual mode), rows and columns.</summary>
         private sealed class TraceTab
         {
@@ -350,7 +322,6 @@ namespace AMD.GDTControls.TraceView
                 Grid.CellFormatting += new DataGridViewCellFormattingEventHandler(Grid_CellFormatting);
                 Grid.CellContentClick += new DataGridViewCellEventHandler(Grid_CellContentClick);
                 Grid.CellMouseDown += new DataGridViewCellMouseEventHandler(Grid_CellMouseDown);
-                Grid.SelectionChanged += new EventHandler(Grid_SelectionChanged);
                 Page.Controls.Add(Grid);
             }
 
@@ -504,24 +475,6 @@ namespace AMD.GDTControls.TraceView
                 if (menu != null)
                 {
                     menu.Show(Grid, Grid.PointToClient(Control.MousePosition));
-                }
-            }
-
-            private void Grid_SelectionChanged(object sender, EventArgs e)
-            {
-                if (owner.syncing || (owner.AutoSyncTimeline != TimelineAutoSyncMode.TraceToTimeline && owner.AutoSyncTimeline != TimelineAutoSyncMode.Both)
-                    || Grid.SelectedRows.Count == 0)
-                {
-                    return;
-                }
-
-                TimelineBranch branch = owner.GetTimelineBranchForTrace(traceIndex);
-                int row = Grid.SelectedRows[0].Index;
-                if (branch != null && row < branch.TimelineItems.Count)
-                {
-                    owner.syncing = true;
-                    owner.Timeline.ZoomIn(branch.TimelineItems[row]);
-                    owner.syncing = false;
                 }
             }
         }
