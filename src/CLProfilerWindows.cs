@@ -228,7 +228,7 @@ namespace LorbeVan.CLProfiler
 
         private void ImportSessionHelper(string strFileName, ProfileType profileType)
         {
-            string strSrcFolder = System.IO.Path.GetDirectoryName(strFileName);
+            string strSrcFolder = System.IO.Path.GetDirectoryName(strFileName) + "\\";
 
             // generate summary page for API Trace
             if (profileType == ProfileType.ptAPITrace)

@@ -58,7 +58,7 @@ namespace LorbeVan.CLProfiler
             SummaryPagesMapReverse.Clear();
             HasErrorWarningPage = false;
 
-            string strPrefix = session.OutputDirectory + "\\" + Path.GetFileNameWithoutExtension(session.OutputFileName) + ".";
+            string strPrefix = session.OutputDirectory + Path.GetFileNameWithoutExtension(session.OutputFileName) + ".";
             for (int i = 0; i < summaryPages.GetLength(0); i++)
             {
                 string strFile = strPrefix + summaryPages[i, 0];

@@ -33,7 +33,7 @@ namespace LorbeVan.CLProfiler.Tests
         [Fact]
         public void InitListsPagesAndOpensWarningPageOrElseContextPage()
         {
-            TraceSession session = new TraceSession("Session1", folder, Path.GetDirectoryName(folder + "cltrace.atp"), folder + "cltrace.atp", "demo");
+            TraceSession session = new TraceSession("Session1", folder, folder, folder + "cltrace.atp", "demo");
             SummaryView view = new SummaryView();
             Assert.True(view.Init(session));
             Assert.False(view.HasErrorWarningPage);
