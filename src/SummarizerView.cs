@@ -426,7 +426,8 @@ namespace LorbeVan.CLProfiler
         /// <param name="e">Data associated with the event</param>
         private void WebBrowser_Navigated(object sender, WebBrowserNavigatedEventArgs e)
         {
-            // Reads the text after '?' in the local path, splits it on '&' and splits each field
+            // Reads the text after '?' in the local path followed by the query (a file: address
+            // keeps the query apart from its path), splits it on '&' and splits each field
             // on '='. Fields without exactly one '=' and unknown names are ignored, and a repeated
             // name keeps its last value. For example, "page.html?tid=3&seqid=17&view=trace" gives
             // tid 3 and seqid 17, and since view is not "timeline" it raises the API trace event.
@@ -434,10 +435,11 @@ namespace LorbeVan.CLProfiler
             // seen, so an event needs both tid and seqid.
             if (!String.IsNullOrEmpty(e.Url.LocalPath))
             {
-                int index = e.Url.LocalPath.IndexOf('?');
+                string pathAndQuery = e.Url.LocalPath + e.Url.Query;
+                int index = pathAndQuery.IndexOf('?');
                 if (index >= 0)
                 {
-                    string[] queryFields = e.Url.LocalPath.Substring(index + 1).Split('&');
+                    string[] queryFields = pathAndQuery.Substring(index + 1).Split('&');
 
                     uint tid = UInt32.MaxValue;
                     uint seqid = UInt32.MaxValue;

@@ -22,6 +22,7 @@ namespace LorbeVan.CLProfiler.Tests
             folder = Path.Combine(Path.GetTempPath(), "clp-tv-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(folder);
             string atp = TraceFiles.Write(folder);
+            File.WriteAllText(folder + "cltrace.BestPractices.html", "<html></html>");
             TraceSession session = new TraceSession("Session1", folder, folder, atp, "demo");
             string error;
             Assert.True(session.Load(out error));
@@ -90,6 +91,24 @@ namespace LorbeVan.CLProfiler.Tests
             int start = timeline.ToGUIPositionX(1800);
             int end = timeline.ToGUIPositionX(2000);
             Assert.True(end - start > timeline.RowWidth / 2, string.Format("kernel block spans {0}..{1} of {2}", start, end, timeline.RowWidth));
+        }
+
+        [Fact]
+        public void SummaryLinksFocusTheKernelAndSelectTheFailedCall()
+        {
+            SummaryView summary = All<SummaryView>(traceView).Single();
+            WebBrowser browser = All<WebBrowser>(summary).Single();
+            MethodInfo navigated = typeof(WebBrowser).GetMethod("OnNavigated", BindingFlags.NonPublic | BindingFlags.Instance);
+            string page = new Uri(folder + "cltrace.BestPractices.html").AbsoluteUri;
+
+            navigated.Invoke(browser, new object[] { new WebBrowserNavigatedEventArgs(new Uri(page + "?tid=1234&seqid=2&view=timeline")) });
+            TimelineControl timeline = traceView.Timeline;
+            Assert.True(timeline.ToGUIPositionX(2000) - timeline.ToGUIPositionX(1800) > timeline.RowWidth / 2);
+
+            navigated.Invoke(browser, new object[] { new WebBrowserNavigatedEventArgs(new Uri(page + "?tid=1234&seqid=3&view=trace")) });
+            TabPage thread = All<TabPage>(traceView).First(p => p.Text == "Host Thread 1234");
+            Assert.Same(thread, ((TabControl)thread.Parent).SelectedTab);
+            Assert.Equal(3, All<DataGridView>(thread).Single().SelectedRows.Cast<DataGridViewRow>().Single().Index);
         }
     }
 }
