@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -67,6 +68,30 @@ namespace LorbeVan.CLProfiler.Tests
             }
             Assert.Equal(string.Empty, reloaded.CommandlineArgument);
             Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void HardwareFamilyVariableChoosesTheCounterSetAndWithoutItOrADriverTheDefaultApplies()
+        {
+            FieldInfo instance = typeof(CounterManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+            int index;
+            try
+            {
+                Environment.SetEnvironmentVariable("APPProfilerHardwareFamily", "SouthernIslands");
+                instance.SetValue(null, null);
+                Assert.True(CounterManager.Instance.GetHWCounterIndexFromName("SALUBusy", out index));
+                Assert.False(CounterManager.Instance.GetHWCounterIndexFromName("ALUBusy", out index));
+
+                Environment.SetEnvironmentVariable("APPProfilerHardwareFamily", null);
+                instance.SetValue(null, null);
+                Assert.True(CounterManager.Instance.GetHWCounterIndexFromName("ALUBusy", out index));
+                Assert.False(CounterManager.Instance.GetHWCounterIndexFromName("SALUBusy", out index));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("APPProfilerHardwareFamily", null);
+                instance.SetValue(null, null);
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 
 namespace LorbeVan.CLProfiler.Tests
 {
@@ -57,7 +58,7 @@ namespace LorbeVan.CLProfiler.Tests
                 "clCreateBuffer main 12 " + Path.Combine(folder, "vadd.cpp"),
                 "clEnqueueWriteBuffer main 14 " + Path.Combine(folder, "vadd.cpp"),
             });
-            File.WriteAllLines(Path.Combine(folder, "vadd.cpp"), new[] { "int main()", "{" });
+            File.WriteAllLines(Path.Combine(folder, "vadd.cpp"), Enumerable.Range(1, 14).Select(n => "// line " + n));
             return atp;
         }
     }

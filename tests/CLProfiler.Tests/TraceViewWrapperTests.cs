@@ -38,7 +38,7 @@ namespace LorbeVan.CLProfiler.Tests
             Directory.Delete(folder, true);
         }
 
-        private static IEnumerable<T> All<T>(Control control) where T : Control
+        internal static IEnumerable<T> All<T>(Control control) where T : Control
         {
             foreach (Control child in control.Controls)
             {
