@@ -117,12 +117,6 @@ namespace AMD.GDTControls.Timeline
             Changed();
         }
 
-        internal void ClearAll()
-        {
-            subBranches.Clear();
-            items.Clear();
-        }
-
         private void Changed()
         {
             TimelineControl owner = ParentControl;

@@ -27,7 +27,6 @@ namespace VsHost
         private readonly Dictionary<Guid, object> services = new Dictionary<Guid, object>();
         private readonly Dictionary<uint, IVsSolutionEvents> solutionSinks = new Dictionary<uint, IVsSolutionEvents>();
         private readonly Dictionary<string, HostObject> textViews = new Dictionary<string, HostObject>(StringComparer.OrdinalIgnoreCase);
-        private readonly List<ToolWindowPane> toolWindows = new List<ToolWindowPane>();
         private readonly CommandTable commandTable;
         private readonly SplitContainer sides = new SplitContainer { Dock = DockStyle.Fill };
         private readonly TabControl toolTabs = new TabControl { Dock = DockStyle.Fill };
@@ -76,23 +75,6 @@ namespace VsHost
 
         /// <summary>The open solution (the project), or null.</summary>
         public VcxProject Solution { get; private set; }
-
-        /// <summary>The text of the Output window's General pane.</summary>
-        public string OutputText
-        {
-            get { return outputBox.Text; }
-        }
-
-        public string StatusText
-        {
-            get { return statusLabel.Text; }
-        }
-
-        /// <summary>The tool windows the package created, in order.</summary>
-        public IList<ToolWindowPane> ToolWindows
-        {
-            get { return toolWindows.AsReadOnly(); }
-        }
 
         /// <summary>A path of the package's as a path of this machine.</summary>
         public static string Native(string path)
@@ -296,7 +278,6 @@ namespace VsHost
                 .On("CreateToolWindow", a =>
                 {
                     ToolWindowPane pane = (ToolWindowPane)a[2];
-                    toolWindows.Add(pane);
                     a[9] = CreateFrame((string)a[7], pane.ToolBar != null ? toolTabs : documentTabs,
                         () => (Control)pane.Window, pane.ToolBar == null ? null : CreateToolBar(pane), null).Object;
                     return VSConstants.S_OK;
