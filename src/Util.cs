@@ -296,10 +296,12 @@ namespace LorbeVan.CLProfiler
                 {
                     // The empty value name reads the key's default value.
                     string strFileType = key.GetValue( string.Empty ).ToString();
+                    key.Close();
                     RegistryKey CommandKey = Registry.ClassesRoot.OpenSubKey( strFileType + @"\shell\open\command" );
                     if( null != CommandKey )
                     {
                         string strCmdLine = CommandKey.GetValue( string.Empty ).ToString();
+                        CommandKey.Close();
                         return GetFirstSubString( strCmdLine );
                     }
                 }
@@ -434,13 +436,14 @@ namespace LorbeVan.CLProfiler
                 }
             }
 
-            // With no quote at all the loop appended nothing, so the whole input is copied.
-            if( -1 == iPreQuote )
+            // With no closed pair (no quote at all, or an unmatched one) the loop appended
+            // nothing, so the whole input is copied.
+            if( 0 == iLastIndex )
             {
                 sb.Append(strArgs);
             }
-            else if( 0 != iLastIndex )
-            {   // the text after the last closing quote
+            else
+            {   // the text after the last closing quote, an unmatched quote included
                 sb.Append(strArgs.Substring(iLastIndex + 1));
             }
 

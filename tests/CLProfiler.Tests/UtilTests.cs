@@ -9,6 +9,7 @@ namespace LorbeVan.CLProfiler.Tests
         {
             Assert.Equal("\"\\\"a b\\\" -v\"", Util.ProcessCmdLineArgsStr("\"a b\" -v"));
             Assert.Equal("\"-i \\\"x y\\\" -o \\\"z\\\" -n 3\"", Util.ProcessCmdLineArgsStr("-i \"x y\" -o \"z\" -n 3"));
+            Assert.Equal("\"-a \"x y\"", Util.ProcessCmdLineArgsStr("-a \"x y"));
         }
     }
 }
