@@ -620,8 +620,9 @@ namespace LorbeVan.CLProfiler
                     ImportSession(strFileName, type);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ShowWarningBox(ex.Message);
             }
         }
 
@@ -672,7 +673,7 @@ namespace LorbeVan.CLProfiler
                        0,
                        ref clsid,
                        "AMD APP Profiler",
-                       string.Format(System.Globalization.CultureInfo.CurrentCulture, strInfo, this.ToString()),
+                       strInfo,
                        string.Empty,
                        0,
                        OLEMSGBUTTON.OLEMSGBUTTON_OK,
@@ -1001,6 +1002,12 @@ namespace LorbeVan.CLProfiler
 
         public override void Draw(Graphics g)
         {
+            // DrawLines needs two points at least
+            if (samplePairs.Count < 2)
+            {
+                return;
+            }
+
             //Mine the data and generate the points
             int i = 0;
 
@@ -1026,9 +1033,9 @@ namespace LorbeVan.CLProfiler
             clipBound.Y = 0;
             clipBound.Width = ParentControl.RowWidth;
             clipBound.Height = ParentControl.Height;
-            g.Clip = new Region(clipBound);
+            g.SetClip(clipBound);
             g.DrawLines(ParentControl.Pen0, buffer);
-            g.Clip = new Region(oldclip); 
+            g.SetClip(oldclip);
         }
 
         public void AddTimestampValuePair(ulong timestamp, float value)

@@ -184,7 +184,7 @@ namespace LorbeVan.CLProfiler
                        0,
                        ref clsid,
                        "Stream Profiler",
-                       string.Format(System.Globalization.CultureInfo.CurrentCulture, strInfo, this.ToString()),
+                       strInfo,
                        string.Empty,
                        0,
                        OLEMSGBUTTON.OLEMSGBUTTON_OK,
