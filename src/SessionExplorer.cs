@@ -182,6 +182,7 @@ namespace LorbeVan.CLProfiler
             else
             {
                 SessionTreeNode sessionNode = node as SessionTreeNode;
+                string oldName = sessionNode.Session.DisplayName;
                 sessionNode.Session.DisplayName = nodeText;
 
                 bool result = sessionNode.Session.UpdatePropertiesSection(ref errorMessage);
@@ -189,6 +190,10 @@ namespace LorbeVan.CLProfiler
                 if (result)
                 {
                     sessionNode.Update();
+                }
+                else
+                {
+                    sessionNode.Session.DisplayName = oldName;
                 }
 
                 return result;
