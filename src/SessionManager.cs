@@ -324,6 +324,12 @@ namespace LorbeVan.CLProfiler
                         string[] outputFiles = Directory.GetFiles(subDir);
                         foreach (string ofile in outputFiles)
                         {
+                            // A file that a failed earlier scan already added is not added again
+                            if (GetSession(projPropery.Name, ofile) != null)
+                            {
+                                continue;
+                            }
+
                             if (ofile.IndexOf(".csv") >= 0)
                             {
                                 Session sess = new PerformanceCounterSession(name, string.Empty,
@@ -714,6 +720,7 @@ namespace LorbeVan.CLProfiler
         public bool ProfileProject(ref DTE2 dte ,ProfileType profileType,out string strErrorMessageOut,out Session session)
         {
             session = null;
+            string strEnvFile = string.Empty;
             try
             {
                 // Needs a GetParametersForProfiling call first, which marks the parameters
@@ -747,7 +754,6 @@ namespace LorbeVan.CLProfiler
                 }
                 
                 String strEnvParam = String.Empty;
-                string strEnvFile = string.Empty;
                 // A non-empty environment is written to a temporary file passed with -E, with -f
                 // placed before it when the environment is not to be merged, giving for example:
                 // -f -E "C:\Temp\tmp1.tmp". Write errors are swallowed and the run goes on.
@@ -892,9 +898,9 @@ namespace LorbeVan.CLProfiler
                     return false;
                 }
 
-                // The {0} placeholder later receives the quoted executable. The layout is: -o
+                // The quoted executable and its arguments follow later. The layout is: -o
                 // "<session file>" <type flags> -w "<dir>" -f -E "<env file>" "<exe>" <args>.
-                string strArgs = " -o \"" + strSessionFile + "\" " + strProfileTypeStr + " " + strWorkingDirParam + " " + strEnvParam + " {0} " + ProfileParameters.ProjectCommandArguments ;
+                string strArgs = " -o \"" + strSessionFile + "\" " + strProfileTypeStr + " " + strWorkingDirParam + " " + strEnvParam + " ";
 
                 ProcessStartInfo startInfo = new ProcessStartInfo(strPath);
 
@@ -906,17 +912,10 @@ namespace LorbeVan.CLProfiler
                 if (!string.IsNullOrEmpty(ProfileParameters.ExecutableFilePath) && File.Exists(ProfileParameters.ExecutableFilePath))
                 {
                     ProfileParameters.ExecutableFilePath = "\"" + ProfileParameters.ExecutableFilePath + "\"";
-                    startInfo.Arguments = string.Format(strArgs, ProfileParameters.ExecutableFilePath);
+                    startInfo.Arguments = strArgs + ProfileParameters.ExecutableFilePath + " " + ProfileParameters.ProjectCommandArguments;
 
                     Process Exec = Process.Start(startInfo);
                     Exec.WaitForExit();
-                }
-                
-                // The environment file is removed once the run has finished, whether or not the
-                // server was started.
-                if (strEnvFile != string.Empty)
-                {
-                    File.Delete(strEnvFile);
                 }
 
                 // after profiling
@@ -950,6 +949,15 @@ namespace LorbeVan.CLProfiler
                 // Any exception reports the generic failure and leaves session null.
                 strErrorMessageOut = "Failed to profile.";
                 return false;
+            }
+            finally
+            {
+                // The environment file is removed on every way out, whether or not the server
+                // was started.
+                if (strEnvFile != string.Empty)
+                {
+                    File.Delete(strEnvFile);
+                }
             }
         }
 
