@@ -232,6 +232,13 @@ namespace LorbeVan.CLProfiler
                 return;
             }
 
+            // The link and plain fonts are made once, from the grid's cell font
+            if (linkFont == null)
+            {
+                linkFont = new Font(e.CellStyle.Font, FontStyle.Underline);
+                plainFont = new Font(e.CellStyle.Font, FontStyle.Regular);
+            }
+
             if (e.ColumnIndex == 0)
             {
                 string value = control.SessionDataGrid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value.ToString();
@@ -240,27 +247,21 @@ namespace LorbeVan.CLProfiler
                 // opens code.
                 if (Util.IsKernelName(value) && IsCodeAvailable(CurrentSession, value))
                 {
-                    e.CellStyle.Font = new Font(
-                        e.CellStyle.Font,
-                        FontStyle.Underline);
+                    e.CellStyle.Font = linkFont;
                     e.CellStyle.ForeColor = SystemColors.HotTrack;
                 }
                 else
                 {
                     // The plain style is set explicitly so a kernel without code files is drawn as
                     // ordinary text.
-                    e.CellStyle.Font = new Font(
-                        e.CellStyle.Font,
-                        FontStyle.Regular);
+                    e.CellStyle.Font = plainFont;
                     e.CellStyle.ForeColor = SystemColors.WindowText;
                 }
             }
             else if ((control.KernelOccupancyColumnIndex != -1) && (e.ColumnIndex == control.KernelOccupancyColumnIndex))
             {
                 // It's a link
-                e.CellStyle.Font = new Font(
-                    e.CellStyle.Font,
-                    FontStyle.Underline);
+                e.CellStyle.Font = linkFont;
                 e.CellStyle.ForeColor = SystemColors.HotTrack;
             }
         }
@@ -322,5 +323,7 @@ namespace LorbeVan.CLProfiler
         /// Created once in the constructor and reused for every session this pane shows.
         /// </summary>
         private SessionControl control;
+        private Font linkFont;
+        private Font plainFont;
     }
 }
