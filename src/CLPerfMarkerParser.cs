@@ -218,8 +218,12 @@ namespace LorbeVan.CLProfiler
                                         // now go back up a level
                                         curParent = curParent.Parent;
                                     }
-                                    catch //if it goes wrong, give up parsing and return whatever we have so far
+                                    catch //if it goes wrong, give up parsing this thread, skip the rest of its entries and return whatever we have so far
                                     {
+                                        for (i++; i < numEntries && sr.EndOfStream == false; i++)
+                                        {
+                                            sr.ReadLine();
+                                        }
                                         break;
                                     }
 
