@@ -857,6 +857,10 @@ namespace LorbeVan.CLProfiler
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                GlobalSettings.Instance.TraceOptions.DisplayOptionsChanged -= new EventHandler(TraceOptions_DisplayOptionsChanged);
+            }
             base.Dispose( disposing );
         }
 
