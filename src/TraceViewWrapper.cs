@@ -219,7 +219,10 @@ namespace LorbeVan.CLProfiler
             {
                 //
                 // Load timline information for CL Trace.
-                LoadTimeline(session, startIndex);
+                if (!LoadTimeline(session, startIndex))
+                {
+                    return false;
+                }
 
                 //
                 // Event handlers
@@ -340,8 +343,9 @@ namespace LorbeVan.CLProfiler
 
                 return apiStartIndex;
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
+                ErrorString = e.Message;
                 return -1;
             }
         }
@@ -375,6 +379,7 @@ namespace LorbeVan.CLProfiler
                 int timelineItemCount = 0;
                 if (!int.TryParse(session.DataArray[index], out timelineItemCount))
                 {
+                    ErrorString = string.Format("atp file has an invalid timestamp section: \"{0}\" is not an item count.", session.DataArray[index]);
                     return false;
                 }
 
