@@ -80,6 +80,18 @@ namespace LorbeVan.CLProfiler.Tests
         }
 
         [Fact]
+        public void CurveWithOneSampleDrawsWithoutFailing()
+        {
+            TimelineItemCurve curve = new TimelineItemCurve(traceView.Timeline.GetBranchByName("Host", false));
+            curve.AddTimestampValuePair(1800, 1);
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(100, 100))
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
+            {
+                curve.Draw(g);
+            }
+        }
+
+        [Fact]
         public void DeviceBlockLinkZoomsTimelineToTheGpuItem()
         {
             TabPage page = All<TabPage>(traceView).First(p => p.Text == "Host Thread 1234");
