@@ -374,7 +374,7 @@ namespace LorbeVan.CLProfiler
             foreach (string kp in pd.EnvVariableList)
             {
                 item = new ListViewItem();
-                kpair = kp.Split(new char[] { '=' });
+                kpair = kp.Split(new char[] { '=' }, 2);
                 if (kpair.Length == 2)
                 {
                     item.Text = kpair[0];
@@ -525,7 +525,7 @@ namespace LorbeVan.CLProfiler
             foreach (string kp in pd.EnvVariableList)
             {
                 item = new ListViewItem();
-                kpair = kp.Split(new char[] { '=' });
+                kpair = kp.Split(new char[] { '=' }, 2);
                 if (kpair.Length == 2)
                 {
                     item.Text = kpair[0];
@@ -714,6 +714,7 @@ namespace LorbeVan.CLProfiler
                 }
 
             }
+            dlg.Dispose();
         }
 
         private void DeleteButton_Click(object sender, EventArgs e)

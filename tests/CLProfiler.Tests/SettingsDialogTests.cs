@@ -41,6 +41,7 @@ namespace LorbeVan.CLProfiler.Tests
             ProfileSetting.ProfileSettingData original = new ProfileSetting.ProfileSettingData();
             original.ApplicationPath = "/bin/true";
             original.WorkingDirectory = folder;
+            original.EnvVariableList.Add("OPTS=-a=1");
 
             using (ProfileSetting dialog = new ProfileSetting())
             {
@@ -59,6 +60,7 @@ namespace LorbeVan.CLProfiler.Tests
                 dialog.GetProfileSetting(out reloaded);
             }
             Assert.Equal("-n 5", reloaded.CommandlineArgument);
+            Assert.Equal(new[] { "OPTS=-a=1" }, reloaded.EnvVariableList);
 
             using (ProfileSetting dialog = new ProfileSetting())
             {
