@@ -131,6 +131,7 @@ namespace LorbeVan.CLProfiler
       {
          Nodes.Clear();
          treeNodeMap.Clear();
+         NumSelected = 0;
       }
 
       //--------------------------------------------------------------------------

@@ -30,6 +30,15 @@ namespace LorbeVan.CLProfiler.Tests
 
             Assert.Equal(4321u, GlobalSettings.Instance.TraceOptions.MaxAPICalls);
             Assert.Equal(GlobalSettings.APITraceOptions.APITraceMode.TimeOut, GlobalSettings.Instance.TraceOptions.Mode);
+
+            // the selection count starts again when the tree is cleared and filled anew
+            using (SelectableTreeView tree = new SelectableTreeView())
+            {
+                tree.SetCheckState(tree.AddNode(tree.AddNode("All"), "A"), true);
+                tree.Clear();
+                tree.AddNode(tree.AddNode("All"), "A");
+                Assert.Equal(0, tree.NumSelected);
+            }
         }
 
         [Fact]
