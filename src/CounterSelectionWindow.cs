@@ -311,26 +311,30 @@ namespace LorbeVan.CLProfiler
         {
             try
             {
-                TextReader tr = new StreamReader(strCounterFile);
-                this.SetCounterCheckState(this.counterSelectionTreeView.Nodes[0], CHECKSTATEUNCHECKED);
-                numCounters = 0;
-
-                while (tr.Peek() >= 0)
+                using (TextReader tr = new StreamReader(strCounterFile))
                 {
-                    string counterName = tr.ReadLine();
-                    if (!String.IsNullOrEmpty(counterName))
+                    this.SetCounterCheckState(this.counterSelectionTreeView.Nodes[0], CHECKSTATEUNCHECKED);
+                    numCounters = 0;
+
+                    while (tr.Peek() >= 0)
                     {
-                        TreeNode node = GetNodeByName(counterName.Trim());
-                        if (node != null)
+                        string counterName = tr.ReadLine();
+                        if (!String.IsNullOrEmpty(counterName))
                         {
-                            SetCounterCheckState(node, CHECKSTATECHECKED);
+                            TreeNode node = GetNodeByName(counterName.Trim());
+                            if (node != null)
+                            {
+                                SetCounterCheckState(node, CHECKSTATECHECKED);
+                            }
                         }
                     }
+                    tr.Close();
                 }
-                tr.Close();
             }
-            catch
+            catch (Exception exc)
             {
+                UpdateLabel();
+                MessageBox.Show(string.Format("Unable to load the counter selection: {0}", exc.Message), "APP Profiler", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
 
@@ -347,24 +351,27 @@ namespace LorbeVan.CLProfiler
         {
             try
             {
-                TextWriter tw = new StreamWriter(strCounterFile);
-                foreach (TreeNode tnGroup in this.counterSelectionTreeView.Nodes)
+                using (TextWriter tw = new StreamWriter(strCounterFile))
                 {
-                    foreach (TreeNode tnCategory in tnGroup.Nodes)
+                    foreach (TreeNode tnGroup in this.counterSelectionTreeView.Nodes)
                     {
-                        foreach (TreeNode tnCounter in tnCategory.Nodes)
+                        foreach (TreeNode tnCategory in tnGroup.Nodes)
                         {
-                            if (IsNodeChecked(tnCounter))
+                            foreach (TreeNode tnCounter in tnCategory.Nodes)
                             {
-                                tw.WriteLine(tnCounter.Text);
+                                if (IsNodeChecked(tnCounter))
+                                {
+                                    tw.WriteLine(tnCounter.Text);
+                                }
                             }
                         }
                     }
+                    tw.Close();
                 }
-                tw.Close();
             }
-            catch
+            catch (Exception exc)
             {
+                MessageBox.Show(string.Format("Unable to save the counter selection: {0}", exc.Message), "APP Profiler", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
 

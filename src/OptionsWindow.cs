@@ -360,32 +360,34 @@ namespace LorbeVan.CLProfiler
         {
             try
             {
-                TextReader reader = new StreamReader(strCounterFile);
-
-                counterSelectionTreeView.SetCheckState(counterSelectionTreeView.Nodes[0], false);
-
-                while (reader.Peek() >= 0)
+                using (TextReader reader = new StreamReader(strCounterFile))
                 {
-                    string strCounter = reader.ReadLine();
+                    counterSelectionTreeView.SetCheckState(counterSelectionTreeView.Nodes[0], false);
 
-                    if(!string.IsNullOrEmpty(strCounter))
+                    while (reader.Peek() >= 0)
                     {
-                        TreeNode counterNode = counterSelectionTreeView.GetNodeByName(strCounter.Trim());
-                        
-                        if (counterNode != null)
+                        string strCounter = reader.ReadLine();
+
+                        if(!string.IsNullOrEmpty(strCounter))
                         {
-                            counterSelectionTreeView.SetCheckState(counterNode, true);
+                            TreeNode counterNode = counterSelectionTreeView.GetNodeByName(strCounter.Trim());
+                        
+                            if (counterNode != null)
+                            {
+                                counterSelectionTreeView.SetCheckState(counterNode, true);
+                            }
                         }
                     }
-                }
 
-                reader.Close();
+                    reader.Close();
+                }
 
                 return true;
             }
             catch (Exception exc)
             {
                 Console.Error.WriteLine(exc.StackTrace);
+                MessageBox.Show(string.Format("Unable to load the counter selection: {0}", exc.Message), "APP Profiler", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             return false;
@@ -396,29 +398,31 @@ namespace LorbeVan.CLProfiler
             TextWriter writer;
             try
             {
-                writer = new StreamWriter(strCounterFile);
-
-                foreach (TreeNode node in counterSelectionTreeView.Nodes)
+                using (writer = new StreamWriter(strCounterFile))
                 {
-                    foreach (TreeNode group in node.Nodes)
+                    foreach (TreeNode node in counterSelectionTreeView.Nodes)
                     {
-                        foreach (TreeNode counter in group.Nodes)
+                        foreach (TreeNode group in node.Nodes)
                         {
-                             if (SelectableTreeView.IsNodeChecked(counter))
-                             {
-                                 writer.WriteLine(counter.Text);
+                            foreach (TreeNode counter in group.Nodes)
+                            {
+                                 if (SelectableTreeView.IsNodeChecked(counter))
+                                 {
+                                     writer.WriteLine(counter.Text);
+                                 }
                              }
-                         }
+                        }
                     }
-                }
 
-                writer.Close();
+                    writer.Close();
+                }
 
                 return true;
             }
             catch (Exception exc)
             {
                 Console.Error.WriteLine(exc.StackTrace);
+                MessageBox.Show(string.Format("Unable to save the counter selection: {0}", exc.Message), "APP Profiler", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
         }

@@ -13,6 +13,29 @@ namespace LorbeVan.CLProfiler.Tests
             return (T)form.Controls.Find(name, true)[0];
         }
 
+        private static bool ShowsMessage(object target, string method, string path)
+        {
+            bool shown = false;
+            using (Timer timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms)
+                    {
+                        if (form.Modal)
+                        {
+                            shown = true;
+                            form.Close();
+                            break;
+                        }
+                    }
+                };
+                timer.Start();
+                target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { path });
+            }
+            return shown;
+        }
+
         [Fact]
         public void OptionsOkSavesSettingsThatLoadReadsBack()
         {
@@ -30,6 +53,10 @@ namespace LorbeVan.CLProfiler.Tests
 
             Assert.Equal(4321u, GlobalSettings.Instance.TraceOptions.MaxAPICalls);
             Assert.Equal(GlobalSettings.APITraceOptions.APITraceMode.TimeOut, GlobalSettings.Instance.TraceOptions.Mode);
+
+            // a counter selection that cannot be saved is reported
+            string missing = Path.Combine(Path.GetTempPath(), "clp-missing-" + Guid.NewGuid().ToString("N"), "c.csl");
+            Assert.True(ShowsMessage(new CounterSelectionWindow(), "SaveCounterFile", missing));
 
             // the selection count starts again when the tree is cleared and filled anew
             using (SelectableTreeView tree = new SelectableTreeView())
