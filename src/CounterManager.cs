@@ -301,26 +301,28 @@ namespace LorbeVan.CLProfiler
         {
             try
             {
-                TextWriter textwriter = new StreamWriter(strCounterFile);
-                int capturedCount = 0;
-
-                for (int i = 0; i < counterNamesHW.Count; i++)
+                using (TextWriter textwriter = new StreamWriter(strCounterFile))
                 {
-                    // The cap is checked before each counter, so the loop stops as soon as 640
-                    // names are written.
-                    if (stopAfterMax && capturedCount >= MAXSELECTEDCOUNTERS)
+                    int capturedCount = 0;
+
+                    for (int i = 0; i < counterNamesHW.Count; i++)
                     {
-                        break;
+                        // The cap is checked before each counter, so the loop stops as soon as 640
+                        // names are written.
+                        if (stopAfterMax && capturedCount >= MAXSELECTEDCOUNTERS)
+                        {
+                            break;
+                        }
+                        if (counterCaptureOptionHW[i])
+                        {
+                            textwriter.WriteLine(counterNamesHW[i]);
+                            capturedCount++;
+                        }
                     }
-                    if (counterCaptureOptionHW[i])
-                    {
-                        textwriter.WriteLine(counterNamesHW[i]);
-                        capturedCount++;
-                    }
+
+
+                    textwriter.Close();
                 }
-
-
-                textwriter.Close();
             }
             catch
             {
@@ -509,16 +511,18 @@ namespace LorbeVan.CLProfiler
 
                 TextReader textreader = new StreamReader(defaultCounterFile);
                 List<string> lines = new List<string>();
-
-                while (textreader.Peek() >= 0)
+                using (textreader)
                 {
-                    string strLine = textreader.ReadLine();
-                    if (!string.IsNullOrEmpty(strLine))
+                    while (textreader.Peek() >= 0)
                     {
-                        lines.Add(strLine);
+                        string strLine = textreader.ReadLine();
+                        if (!string.IsNullOrEmpty(strLine))
+                        {
+                            lines.Add(strLine);
+                        }
                     }
+                    textreader.Close();
                 }
-                textreader.Close();
                 // During construction the flag list is empty, so every flag is appended. If called
                 // again, existing flags are overwritten in place.
                 int count = (int)counterCaptureOptionHW.Count();
