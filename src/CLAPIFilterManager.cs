@@ -77,6 +77,7 @@ namespace LorbeVan.CLProfiler
             catch (Exception ex) 
             {
                 System.Console.Error.WriteLine(ex.StackTrace);
+                MessageBox.Show(string.Format("Unable to save the API filter list: {0}", ex.Message), "APP Profiler", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 

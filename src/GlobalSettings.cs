@@ -359,6 +359,7 @@ namespace LorbeVan.CLProfiler
                 catch (Exception e)
                 {
                     Console.Error.WriteLine(e.StackTrace);
+                    MessageBox.Show(string.Format("Unable to save the settings: {0}", e.Message), "APP Profiler", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
             }
