@@ -281,9 +281,11 @@ namespace LorbeVan.CLProfiler
                 this.webBrowser.Navigate(this.summarizer.SummaryPagesMap[targetedSummary]);
             }
 
-            // The selection is set before the handler is attached, so this assignment starts no
-            // second navigation to the page just opened. When no page matched, the first entry
+            // The handler is detached first, as a view that was reset still has it from the last
+            // Init, and the selection is set before it is attached again, so this assignment starts
+            // no second navigation to the page just opened. When no page matched, the first entry
             // shows as selected but nothing loads until the user picks a page.
+            this.toolStripComboBox.SelectedIndexChanged -= new EventHandler(this.ToolStripComboBox_SelectedIndexChanged);
             this.toolStripComboBox.SelectedIndex = indexSummaryPage;
             this.toolStripComboBox.SelectedIndexChanged += new EventHandler(this.ToolStripComboBox_SelectedIndexChanged);
 
@@ -341,7 +343,8 @@ namespace LorbeVan.CLProfiler
             // Acts only during back or forward navigation. The text after the last '/' is taken as
             // the file name and mapped to its page name through SummaryPagesMapReverse; a URL with
             // no '/' uses the whole string. For example, ".../out/page2.html" gives "page2.html".
-            // A file name not in the map leaves the list unchanged.
+            // A file name not in the map leaves the list unchanged. enableNav is set back to true
+            // here too, as no selection change follows when the list is left as it is.
             if (this.enableNav == false)
             {
                 int indexPageTitle = strUrl.LastIndexOf('/');
@@ -352,6 +355,7 @@ namespace LorbeVan.CLProfiler
                 }
                 else
                 {
+                    this.enableNav = true;
                     return;
                 }
 
@@ -376,6 +380,8 @@ namespace LorbeVan.CLProfiler
                 {
                     this.toolStripComboBox.SelectedIndex = index;
                 }
+
+                this.enableNav = true;
             }
         }
 
