@@ -87,6 +87,12 @@ namespace LorbeVan.CLProfiler
                 }
             }
 
+            // Copy of this info, which later changes to this info leave as it is
+            public ProgramInfo Clone()
+            {
+                return (ProgramInfo)MemberwiseClone();
+            }
+
             #region Properties
             public int ProgramVersionMajor { get;set;}
             public int ProgramVersionMinor { get;set;}
@@ -329,7 +335,7 @@ namespace LorbeVan.CLProfiler
         {
             if (newerVersionAvailable)
             {
-                currentInfo = LatestVersionInfo;
+                currentInfo = LatestVersionInfo.Clone();
                 SaveUserProfile();
                 if (newFilePath[newFilePath.Length-1] != '\\')
                 {
@@ -423,12 +429,14 @@ namespace LorbeVan.CLProfiler
         private void Download()
         {
             string filepath = string.Empty;
+            bool downloaded = false;
             try
             {
                 WebClient wc = new WebClient();
-                int idx = LatestVersionInfo.ProgramFile.LastIndexOf("/");
+                int idx = LatestVersionInfo.ProgramFile.LastIndexOfAny(new char[] { '/', '\\' });
                 filepath = this.DownloadPath + LatestVersionInfo.ProgramFile.Substring(idx + 1);
                 wc.DownloadFile(LatestVersionInfo.ProgramFile, filepath);
+                downloaded = true;
             }
             catch (Exception ex)
             {
@@ -439,7 +447,7 @@ namespace LorbeVan.CLProfiler
             }
             finally
             {
-                if (DownloadCompleteEvent != null)
+                if (downloaded && DownloadCompleteEvent != null)
                 {
                     DownloadCompleteEvent(filepath);
                 }

@@ -23,13 +23,14 @@ namespace LorbeVan.CLProfiler.Tests
 
         private string Profile { get { return Path.Combine(dir, "config.xml"); } }
 
-        private string WriteUpdateXml(int build)
+        private string WriteUpdateXml(int build, int minorAhead = 0, string programFile = "")
         {
             string file = Path.Combine(dir, "update.xml");
             File.WriteAllText(file, string.Format("<Program_Info><Program_Version_Major>{0}</Program_Version_Major>" +
                 "<Program_Version_Minor>{1}</Program_Version_Minor><Program_Version_Build>{2}</Program_Version_Build>" +
-                "<Program_Name>Test</Program_Name><Program_Location>http://127.0.0.1/</Program_Location></Program_Info>",
-                current.Major, current.Minor, build));
+                "<Program_Name>Test</Program_Name><Program_Location>http://127.0.0.1/</Program_Location>" +
+                "<Program_File>{3}</Program_File></Program_Info>",
+                current.Major, current.Minor + minorAhead, build, programFile));
             return new Uri(file).AbsoluteUri;
         }
 
@@ -60,6 +61,32 @@ namespace LorbeVan.CLProfiler.Tests
 
             updater.SkipThisBuild = true;
             Assert.False(ForceCheck(updater));
+        }
+
+        [Fact]
+        public void DownloadUpdateWritesIntoFolderAndReportsOnlyDoneDownload()
+        {
+            string folder = Path.Combine(dir, "down", "load");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(dir, "new.bin"), "update");
+            string file = new Uri(dir).AbsoluteUri + "/src/..\\new.bin";
+            AMDUpdater updater = new AMDUpdater(Profile, WriteUpdateXml(current.Build + 1, 0, file), typeof(AMDUpdater).Assembly);
+            Assert.True(ForceCheck(updater));
+            AutoResetEvent error = new AutoResetEvent(false);
+            AutoResetEvent complete = new AutoResetEvent(false);
+            updater.ErrorEvent += msg => error.Set();
+            updater.DownloadCompleteEvent += path => complete.Set();
+            updater.DownloadUpdate(folder);
+            Assert.True(complete.WaitOne(10000));
+            Assert.True(File.Exists(Path.Combine(folder, "new.bin")));
+            Assert.False(File.Exists(Path.Combine(dir, "down", "new.bin")));
+
+            // A later update is still reported, and a failed download is not reported as done
+            WriteUpdateXml(current.Build + 2, 0, file + ".missing");
+            Assert.True(ForceCheck(updater));
+            updater.DownloadUpdate(folder);
+            Assert.True(error.WaitOne(10000));
+            Assert.False(complete.WaitOne(1000));
         }
 
         [Fact]
