@@ -217,17 +217,22 @@ namespace LorbeVan.CLProfiler
         {
             get
             {
-                return SkippedBuild >= LatestVersionInfo.ProgramVersionBuild;
+                return SkippedBuild >= LatestVersionInfo.ProgramVersionBuild &&
+                    skippedMajor == LatestVersionInfo.ProgramVersionMajor && skippedMinor == LatestVersionInfo.ProgramVersionMinor;
             }
             set
             {
                 if (value == true)
                 {
                     SkippedBuild = LatestVersionInfo.ProgramVersionBuild;
+                    skippedMajor = LatestVersionInfo.ProgramVersionMajor;
+                    skippedMinor = LatestVersionInfo.ProgramVersionMinor;
                 }
                 else
                 {
                     SkippedBuild = 0;
+                    skippedMajor = 0;
+                    skippedMinor = 0;
                 }
 
                 SaveUserProfile();
@@ -523,6 +528,12 @@ namespace LorbeVan.CLProfiler
                         case "Skipped_Build":
                             SkippedBuild = int.Parse(s);
                             break;
+                        case "Skipped_Version_Major":
+                            skippedMajor = int.Parse(s);
+                            break;
+                        case "Skipped_Version_Minor":
+                            skippedMinor = int.Parse(s);
+                            break;
                         default:
                             break;
                     }
@@ -593,6 +604,8 @@ namespace LorbeVan.CLProfiler
                 writer.WriteElementString("Last_Check_Date_Day", lastCheckDate.Day.ToString());
                 writer.WriteElementString("Next_Check", nextCheckScheduleInDay.ToString());
                 writer.WriteElementString("Skipped_Build", SkippedBuild.ToString());
+                writer.WriteElementString("Skipped_Version_Major", skippedMajor.ToString());
+                writer.WriteElementString("Skipped_Version_Minor", skippedMinor.ToString());
 
                 writer.WriteEndElement();  
                 writer.WriteEndDocument();  
@@ -752,6 +765,10 @@ namespace LorbeVan.CLProfiler
 
         // Time period(day) until next time check
         private int nextCheckScheduleInDay;
+
+        // Major and minor version of the skipped build
+        private int skippedMajor;
+        private int skippedMinor;
 
         // Tray notification of an available update
         private AMDUpdaterGUI gui;

@@ -61,6 +61,9 @@ namespace LorbeVan.CLProfiler.Tests
 
             updater.SkipThisBuild = true;
             Assert.False(ForceCheck(updater));
+
+            WriteUpdateXml(current.Build + 1, 1);
+            Assert.True(ForceCheck(updater));
         }
 
         [Fact]
