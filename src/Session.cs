@@ -321,15 +321,15 @@ namespace LorbeVan.CLProfiler
                     {
                         foreach (DictionaryEntry entry in Properties)
                         {
-                            sw.WriteLine(strProp + entry.Key + "=" + entry.Value);
+                            sw.WriteLine(strProp + ((string)entry.Key == string.Empty ? string.Empty : entry.Key + "=" + entry.Value));
                         }
 
                         string line = string.Empty;
                         while (!sr.EndOfStream)
                         {
                             line = sr.ReadLine();
-                            if ((ProfileType == ProfileType.ptPerformance && (line == string.Empty || line[0] != '#')) ||
-                                (ProfileType == ProfileType.ptAPITrace && (line == string.Empty || line[0] == '=')))
+                            if ((ProfileType == ProfileType.ptPerformance && line != string.Empty && line[0] != '#') ||
+                                (ProfileType == ProfileType.ptAPITrace && line != string.Empty && line[0] == '='))
                             {
                                 break;
                             }
@@ -463,7 +463,7 @@ namespace LorbeVan.CLProfiler
                             string line = sr.ReadLine();
                             if (line == string.Empty || line[0] == '#')
                             {
-                                string str = line.Substring(1);
+                                string str = line == string.Empty ? line : line.Substring(1);
                                 AddProperty(str);
                                 propertyLinesCount++;
                             }
@@ -504,7 +504,7 @@ namespace LorbeVan.CLProfiler
                 value = tmpary[1];
             }
 
-            Properties.Add(key, value);
+            Properties[key] = value;
 
             //set ExeName using Application property
             switch (key)
@@ -578,7 +578,7 @@ namespace LorbeVan.CLProfiler
                             int propVersionMajor;
                             int propVersionMinor;
 
-                            string str = line.Substring(1);
+                            string str = line == string.Empty ? line : line.Substring(1);
                             string[] tmpary = str.Split('=');
                             if ((tmpary.Length == 2) && (tmpary[0].Trim() == "ProfilerVersion"))
                             {

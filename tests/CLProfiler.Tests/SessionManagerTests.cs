@@ -63,5 +63,33 @@ namespace LorbeVan.CLProfiler.Tests
             Assert.Equal("Imported Session2", third.Name);
             Assert.True(File.Exists(second.OutputFileName));
         }
+
+        [Fact]
+        public void EmptyLineInCounterHeaderIsAHeaderLine()
+        {
+            string file = folder + "a.csv";
+            File.WriteAllLines(file, new[] { "#ProfilerVersion=2.5", "", "#Application=/tmp/vectoradd.exe", "Method,ExecutionOrder", "vadd,1" });
+
+            Session session = SessionManager.Instance.AddSession(string.Empty, folder, file, ProfileType.ptPerformance);
+
+            Assert.Equal("vectoradd", session.GroupName);
+            Assert.Equal(new[] { "Method,ExecutionOrder", "vadd,1" }, session.DataArray);
+        }
+
+        [Fact]
+        public void TraceHeaderWithEmptyLinesLoadsAndKeepsItsLinesOnRename()
+        {
+            string atp = folder + "cltrace.atp";
+            File.WriteAllLines(atp, new[] { "TraceFileVersion=2.5", "", "", "Application=/tmp/vadd.exe", "=====API Trace Output=====", "1234" });
+            Session session = SessionManager.Instance.AddSession(string.Empty, folder, atp, ProfileType.ptAPITrace);
+            Assert.Equal("vadd", session.GroupName);
+            Assert.Equal(new[] { "=====API Trace Output=====", "1234" }, session.DataArray);
+
+            string error = null;
+            session.DisplayName = "Run 1";
+            Assert.True(session.UpdatePropertiesSection(ref error));
+
+            Assert.Equal(new[] { "TraceFileVersion=2.5", "", "Application=/tmp/vadd.exe", "DisplayName=Run 1", "=====API Trace Output=====", "1234" }, File.ReadAllLines(atp));
+        }
     }
 }
