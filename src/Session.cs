@@ -5,6 +5,7 @@ namespace LorbeVan.CLProfiler
 	using System.Collections;
 	using System.Collections.Generic;
 	using System.Collections.Specialized;
+	using System.Globalization;
 	using System.IO;
 	using System.Reflection;
 	using System.Xml.Serialization;
@@ -651,7 +652,7 @@ namespace LorbeVan.CLProfiler
                                 uint.TryParse(tmpary[20], out wavesLimitedBySGPR) &&
                                 uint.TryParse(tmpary[21], out wavesLimitedByLDS) &&
                                 uint.TryParse(tmpary[22], out wavesLimitedByWorkgroup) &&
-                                double.TryParse(tmpary[23], out occupancy))
+                                double.TryParse(tmpary[23], NumberStyles.Float, CultureInfo.InvariantCulture, out occupancy))
                             {
                                 OccupancyInfo oi = new OccupancyInfo(threadId, kernelName, deviceName, computeUnits, maxWavesPerComputeUnit, maxWGPerComputeUnit, maxVGPRs, maxSGPRs, maxLDS, usedVGPRs, usedSGPRs, usedLDS, wavefrontSize, workGroupSize, wavesPerWorkGroup, maxWorkGroupSize, maxWavesPerWorkGroup, globalWorkSize, maxGlobalWorkSize, wavesLimitedByVGPR, wavesLimitedBySGPR, wavesLimitedByLDS, wavesLimitedByWorkgroup, occupancy);
                                 if (OccupancyTable.ContainsKey(threadId))

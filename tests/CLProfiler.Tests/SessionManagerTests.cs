@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace LorbeVan.CLProfiler.Tests
@@ -90,6 +92,23 @@ namespace LorbeVan.CLProfiler.Tests
             Assert.True(session.UpdatePropertiesSection(ref error));
 
             Assert.Equal(new[] { "TraceFileVersion=2.5", "", "Application=/tmp/vadd.exe", "DisplayName=Run 1", "=====API Trace Output=====", "1234" }, File.ReadAllLines(atp));
+        }
+
+        [Fact]
+        public void OccupancyWithEmptyHeaderLineIsReadTheSameInAnyCulture()
+        {
+            File.WriteAllLines(folder + "a.occupancy", new[] { "#ProfilerVersion=2.5", "", "ThreadID,...,Occupancy", "1234,vadd,Cypress,20,24,8,256,0,32768,10,0,0,64,64,1,256,4,1024,16777216,24,0,0,24,62.5" });
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Session session = SessionManager.Instance.AddSession(string.Empty, folder, WriteCounterFile("a.csv"), ProfileType.ptPerformance);
+                Assert.Equal(62.5, session.OccupancyTable[1234][0].Occupancy);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }
