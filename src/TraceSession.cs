@@ -188,7 +188,7 @@ namespace LorbeVan.CLProfiler
                                     {
                                         si = new SymbolInfo(string.Empty, string.Empty, string.Empty, 0);
                                         symList.Add(si);
-                                        break;
+                                        continue;
                                     }
                                     else
                                     {

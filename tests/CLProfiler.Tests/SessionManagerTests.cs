@@ -110,5 +110,17 @@ namespace LorbeVan.CLProfiler.Tests
                 Thread.CurrentThread.CurrentCulture = culture;
             }
         }
+
+        [Fact]
+        public void CallWithoutLineNumberKeepsTheRestOfTheSymbolTable()
+        {
+            string atp = TraceFiles.Write(folder);
+            File.WriteAllLines(folder + "cltrace.st", new[] { "=====AMD APP Profiler Stack trace Output=====", "StackTraceFileVersion=2.5", "1234", "2", "clCreateBuffer main ? vadd.cpp", "clEnqueueWriteBuffer main 14 vadd.cpp" });
+
+            TraceSession session = (TraceSession)SessionManager.Instance.AddSession(string.Empty, folder, atp, ProfileType.ptAPITrace);
+
+            Assert.Equal(0, session.GetSymbolEntry(1234, 0).Line);
+            Assert.Equal(14, session.GetSymbolEntry(1234, 1).Line);
+        }
     }
 }
