@@ -495,7 +495,7 @@ namespace LorbeVan.CLProfiler
         private void AddProperty(string input)
         {
             // Adding input to the ordered list
-            string[] tmpary = input.Split('=');
+            string[] tmpary = input.Split(new char[] { '=' }, 2);
             string key = string.Empty;
             string value = string.Empty;
 

@@ -122,5 +122,16 @@ namespace LorbeVan.CLProfiler.Tests
             Assert.Equal(0, session.GetSymbolEntry(1234, 0).Line);
             Assert.Equal(14, session.GetSymbolEntry(1234, 1).Line);
         }
+
+        [Fact]
+        public void RenamedSessionKeepsANameWithAnEqualsSign()
+        {
+            Session session = SessionManager.Instance.AddSession(string.Empty, folder, WriteCounterFile("a.csv"), ProfileType.ptPerformance);
+            string error = null;
+            session.DisplayName = "n=1";
+            Assert.True(session.UpdatePropertiesSection(ref error));
+
+            Assert.Equal("n=1", new PerformanceCounterSession("Session1", folder, folder, session.OutputFileName, "demo").DisplayName);
+        }
     }
 }
