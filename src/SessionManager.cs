@@ -33,7 +33,7 @@ namespace LorbeVan.CLProfiler
         /// makes GetSessionName put "Imported " in front of the name.
         /// </summary>
         public const string UNKNOWNPROJECT = "Unknown Project";
-        public const string IMPORTED = "Imported"; // "Imported " + Sessions.Name 
+        public const string IMPORTED = "Imported"; // "Imported " + the session name
         public const string UNABLEDELETEMSG = "Unable to delete";
         public const string DELETEMSG = "Deleted";
         #endregion
@@ -218,12 +218,7 @@ namespace LorbeVan.CLProfiler
             }
             else
             {
-                System.Windows.Forms.MessageBox.Show(string.Concat(new string[]
-				{
-					"Failed to load session.",
-					"\n",
-					strLoadError
-				}), "Failed to load session.");
+                System.Windows.Forms.MessageBox.Show("Failed to load session.\n" + strLoadError, "Failed to load session.");
             }
             return session;
         }
@@ -278,17 +273,17 @@ namespace LorbeVan.CLProfiler
                 }
 
                 // foreach project, load its sessions
-                foreach (SolutionUtil.ProjectProperty projPropery in projDirs)
+                foreach (SolutionUtil.ProjectProperty projProperty in projDirs)
                 {
                     // Sessions are read from <project property>\ProfilerOutput\<session folder>\;
                     // a project without that folder contributes nothing.
-                    string strSessionDir = projPropery.Property + "\\ProfilerOutput\\";
+                    string strSessionDir = projProperty.Property + "\\ProfilerOutput\\";
                     if (!Directory.Exists(strSessionDir))
                     {
                         continue;
                     }
 
-                    bool isActivateProject = (projPropery.Name == strActProjName);
+                    bool isActiveProject = (projProperty.Name == strActProjName);
 
                     // get all sessions
                     string[] sessionSubDirs = Directory.GetDirectories(strSessionDir);
@@ -325,7 +320,7 @@ namespace LorbeVan.CLProfiler
                         foreach (string ofile in outputFiles)
                         {
                             // A file that a failed earlier scan already added is not added again
-                            if (GetSession(projPropery.Name, ofile) != null)
+                            if (GetSession(projProperty.Name, ofile) != null)
                             {
                                 continue;
                             }
@@ -333,26 +328,26 @@ namespace LorbeVan.CLProfiler
                             if (ofile.IndexOf(".csv") >= 0)
                             {
                                 Session sess = new PerformanceCounterSession(name, string.Empty,
-                                        subDir + "\\", ofile, projPropery.Name);
+                                        subDir + "\\", ofile, projProperty.Name);
 
-                                AddToSessionMap(projPropery.Name, sess);
+                                AddToSessionMap(projProperty.Name, sess);
                                 if (this.onNewSessionAdded != null)
                                 {
                                     // The first flag, true, marks a reload; the second tells
                                     // whether this project is the active one.
-                                    this.onNewSessionAdded(sess, true, isActivateProject);
+                                    this.onNewSessionAdded(sess, true, isActiveProject);
                                 }
 
                             }
                             else if (ofile.IndexOf(".atp") >= 0)
                             {
                                 Session sess = new TraceSession(name, string.Empty,
-                                        subDir + "\\", ofile, projPropery.Name);
+                                        subDir + "\\", ofile, projProperty.Name);
 
-                                AddToSessionMap(projPropery.Name, sess);
+                                AddToSessionMap(projProperty.Name, sess);
                                 if (this.onNewSessionAdded != null)
                                 {
-                                    this.onNewSessionAdded(sess, true, isActivateProject);
+                                    this.onNewSessionAdded(sess, true, isActiveProject);
                                 }
 
                             }
@@ -631,10 +626,10 @@ namespace LorbeVan.CLProfiler
                 }
                 strSessionDir += "ProfilerOutput\\";
 
-                // remove any non session files in the dir
-                string strNonSessFilesRemoved = Util.RemoveAFile(strSessionDir);
-                if (!String.IsNullOrEmpty(strNonSessFilesRemoved.Trim()))
-                    strMsg+=strNonSessFilesRemoved;
+                // remove the ProfilerOutput folder, which goes only when it is empty
+                string strDirRemovedMsg = Util.RemoveAFile(strSessionDir);
+                if (!String.IsNullOrEmpty(strDirRemovedMsg.Trim()))
+                    strMsg+=strDirRemovedMsg;
 
             }
 
@@ -697,17 +692,17 @@ namespace LorbeVan.CLProfiler
 
             //now delete the session directory
             string strSessDir = session.OutputDirectory;
-            string strNonSessFilesRemoved = Util.RemoveAFile(strSessDir);
+            string strDirRemovedMsg = Util.RemoveAFile(strSessDir);
 
-            if(!String.IsNullOrEmpty(strNonSessFilesRemoved.Trim()))
-                strDetailReport = strDetailReport + strNonSessFilesRemoved;
+            if(!String.IsNullOrEmpty(strDirRemovedMsg.Trim()))
+                strDetailReport = strDetailReport + strDirRemovedMsg;
         }
 
-        private bool IsDllExist(string dllPath, string dllName ,out string strErrorMessageOut)
+        private bool IsDllExist(string dllDir, string dllName ,out string strErrorMessageOut)
         {
             // Joins the directory and the DLL name with a backslash; the error message names only
             // the DLL, not the full path.
-            string strDLLPath = dllPath + "\\"  +dllName;
+            string strDLLPath = dllDir + "\\"  +dllName;
             if (!File.Exists(strDLLPath))
             {
                 strErrorMessageOut = dllName + " does not exist, please re-install the plug-in. Please make sure the tool installation directory is not empty.";
@@ -815,7 +810,7 @@ namespace LorbeVan.CLProfiler
                     }
                     strProfileTypeStr = " --apitrace ";
                     // Each enabled trace option adds its own flag. The maximum call count is
-                    // passed only when it differs from 1000000, and the API filter file only when
+                    // passed only when it differs from the default, and the API filter file only when
                     // no summary page is requested.
                     if (GlobalSettings.Instance.TraceOptions.Mode == GlobalSettings.APITraceOptions.APITraceMode.TimeOut)
                     {
@@ -823,7 +818,7 @@ namespace LorbeVan.CLProfiler
 
                         strProfileTypeStr += string.Format(" --interval {0} ", GlobalSettings.Instance.TraceOptions.TimeoutInterval.ToString());
                     }
-                    if (GlobalSettings.Instance.TraceOptions.MaxAPICalls != 1000000)
+                    if (GlobalSettings.Instance.TraceOptions.MaxAPICalls != GlobalSettings.APITraceOptions.DefaultMaxAPIs)
                     {
                         strProfileTypeStr += string.Format(" --maxapicalls {0} ",GlobalSettings.Instance.TraceOptions.MaxAPICalls.ToString());
                     }
@@ -1184,18 +1179,18 @@ namespace LorbeVan.CLProfiler
             return sessions;
         }
 
-        private string GetSessionName(string parentNodeName)
+        private string GetSessionName(string strProjName)
         {
             // Example: a bucket holding IDs 1, 2 and 5 gives "Session6"; the unknown project with
             // no bucket gives "Imported Session1".
             int nextSessionId = 1;
-            if (SessionMap.ContainsKey(parentNodeName))
+            if (SessionMap.ContainsKey(strProjName))
             {
-                nextSessionId= SessionMap[parentNodeName].NextSessionID;
+                nextSessionId= SessionMap[strProjName].NextSessionID;
             }
             string strName = "Session";
             strName += nextSessionId.ToString();
-            if (SessionManager.UNKNOWNPROJECT == parentNodeName)
+            if (SessionManager.UNKNOWNPROJECT == strProjName)
             {
                 strName = "Imported " + strName;
             }

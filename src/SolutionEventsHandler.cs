@@ -34,12 +34,12 @@ namespace LorbeVan.CLProfiler
             DTE2 dte = package.GetDTE();
             if (dte != null)
             {
-                string s;
+                string strErrMsg;
                 SessionExplorerWindow window = package.FindToolWindow(typeof(SessionExplorerWindow), 0, false) as SessionExplorerWindow;
                 if (window != null)
                 {
                     window.BeginUpdateExplorer();
-                    SessionManager.Instance.LoadPreviousSessions(ref dte, out s);
+                    SessionManager.Instance.LoadPreviousSessions(ref dte, out strErrMsg);
                     window.EndUpdateExplorer();
                 }
             }

@@ -42,8 +42,8 @@ namespace LorbeVan.CLProfiler
         /// </summary>
         public static EnvDTE.Project GetProject(EnvDTE.Solution solution, string strProject)
         {
-            EnvDTE.Project Result = null;
-            EnvDTE.Project Result2 = null;
+            EnvDTE.Project result = null;
+            EnvDTE.Project subResult = null;
 
             if (solution != null)
             {
@@ -53,17 +53,17 @@ namespace LorbeVan.CLProfiler
                     // names the first one found wins.
                     foreach (EnvDTE.Project p in solution.Projects)
                     {
-                        Result2 = SolutionUtil.GetSubProject(p, strProject);
-                        if (Result2 != null)
+                        subResult = SolutionUtil.GetSubProject(p, strProject);
+                        if (subResult != null)
                         {
-                            Result = Result2;
+                            result = subResult;
                             break;
                         }
                     }
                 }
             }
 
-            return Result;
+            return result;
         }
 
         //-----------------------------------------------------------------------------
@@ -385,8 +385,7 @@ namespace LorbeVan.CLProfiler
             if (firstSep < 0)
             {
                 string strProjectDir = string.Empty;
-                bool result = SolutionUtil.GetProjectDir(project, dte, out strProjectDir);
-                if (!result)
+                if (!SolutionUtil.GetProjectDir(project, dte, out strProjectDir))
                 {
                     strFullOutputFile = strOutputFile;
                     return false;

@@ -169,41 +169,41 @@ namespace LorbeVan.CLProfiler
         /// </summary>
         public static bool IsKernelName( string strText )
         {
-            string strTrimedText = strText.Trim();
+            string strTrimmedText = strText.Trim();
 
-            if (strTrimedText.StartsWith("CreateBuffer") ||
-                strTrimedText.StartsWith("CreateImage") ||
-                 strTrimedText == "ReadBuffer" ||
-                 strTrimedText == "ReadBufferAsynch" ||
-                 strTrimedText == "WriteBuffer" ||
-                 strTrimedText == "WriteBufferAsynch" ||
-                 strTrimedText == "ReadImage2D" ||
-                 strTrimedText == "ReadImage2DAsynch" ||
-                 strTrimedText == "ReadImage3D" ||
-                 strTrimedText == "ReadImage3DAsynch" ||
-                 strTrimedText == "WriteImage2D" ||
-                 strTrimedText == "WriteImage2DAsynch" ||
-                 strTrimedText == "WriteImage3D" ||
-                 strTrimedText == "WriteImage3DAsynch" ||
-                 strTrimedText == "MapBuffer" ||
-                 strTrimedText == "MapBufferAsynch" ||
-                 strTrimedText == "MapImage2D" ||
-                 strTrimedText == "MapImage2DAsynch" ||
-                 strTrimedText == "MapImage3D" ||
-                 strTrimedText == "MapImage3DAsynch" ||
-                 strTrimedText == "UnmapMemBuffer" ||
-                 strTrimedText == "UnmapMemImage2D" ||
-                 strTrimedText == "UnmapMemImage3D" ||
-                 strTrimedText == "CopyBuffer" ||
-                 strTrimedText == "CopyImage2D" ||
-                 strTrimedText == "CopyImage3D" ||
-                 strTrimedText == "CopyImage2DToBuffer" ||
-                 strTrimedText == "CopyImage3DToBuffer" ||
-                 strTrimedText == "CopyBufferToImage2D" ||
-                 strTrimedText == "CopyBufferToImage3D" ||
-                 strTrimedText == "D3D11_MAP_READ" ||
-                 strTrimedText == "D3D11_MAP_WRITE" ||
-                 strTrimedText == "D3D11_MAP_READ_WRITE")
+            if (strTrimmedText.StartsWith("CreateBuffer") ||
+                strTrimmedText.StartsWith("CreateImage") ||
+                 strTrimmedText == "ReadBuffer" ||
+                 strTrimmedText == "ReadBufferAsynch" ||
+                 strTrimmedText == "WriteBuffer" ||
+                 strTrimmedText == "WriteBufferAsynch" ||
+                 strTrimmedText == "ReadImage2D" ||
+                 strTrimmedText == "ReadImage2DAsynch" ||
+                 strTrimmedText == "ReadImage3D" ||
+                 strTrimmedText == "ReadImage3DAsynch" ||
+                 strTrimmedText == "WriteImage2D" ||
+                 strTrimmedText == "WriteImage2DAsynch" ||
+                 strTrimmedText == "WriteImage3D" ||
+                 strTrimmedText == "WriteImage3DAsynch" ||
+                 strTrimmedText == "MapBuffer" ||
+                 strTrimmedText == "MapBufferAsynch" ||
+                 strTrimmedText == "MapImage2D" ||
+                 strTrimmedText == "MapImage2DAsynch" ||
+                 strTrimmedText == "MapImage3D" ||
+                 strTrimmedText == "MapImage3DAsynch" ||
+                 strTrimmedText == "UnmapMemBuffer" ||
+                 strTrimmedText == "UnmapMemImage2D" ||
+                 strTrimmedText == "UnmapMemImage3D" ||
+                 strTrimmedText == "CopyBuffer" ||
+                 strTrimmedText == "CopyImage2D" ||
+                 strTrimmedText == "CopyImage3D" ||
+                 strTrimmedText == "CopyImage2DToBuffer" ||
+                 strTrimmedText == "CopyImage3DToBuffer" ||
+                 strTrimmedText == "CopyBufferToImage2D" ||
+                 strTrimmedText == "CopyBufferToImage3D" ||
+                 strTrimmedText == "D3D11_MAP_READ" ||
+                 strTrimmedText == "D3D11_MAP_WRITE" ||
+                 strTrimmedText == "D3D11_MAP_READ_WRITE")
             {
                 return false;
             }
@@ -223,10 +223,10 @@ namespace LorbeVan.CLProfiler
             // The last character is dropped whatever it is, so "c:\a\b" also gives "c:\a\". Text
             // with no backslash, such as "project\", or whose only backslash is at index 0, gives
             // an empty string.
-            int iLastForwardSlashIndex =  StrDirectoryTemp.LastIndexOf("\\");
+            int iLastBackSlashIndex =  StrDirectoryTemp.LastIndexOf("\\");
             // second remove the string after the last slash
-            if (iLastForwardSlashIndex <= 0) return string.Empty;
-            return StrDirectoryTemp.Remove(iLastForwardSlashIndex + 1);
+            if (iLastBackSlashIndex <= 0) return string.Empty;
+            return StrDirectoryTemp.Remove(iLastBackSlashIndex + 1);
         }
         /// <summary>
         /// Everything from the last underscore onward is removed, so "addVec_Dev" becomes "addVec";
@@ -235,10 +235,10 @@ namespace LorbeVan.CLProfiler
         /// </summary>
         public static string StripDeviceNameFromKernelName( string strKernelName )
         {
-            int iTmp = strKernelName.LastIndexOf( '_' );
-            if( -1 != iTmp )
+            int iLastUnderscore = strKernelName.LastIndexOf( '_' );
+            if( -1 != iLastUnderscore )
             {
-                strKernelName = strKernelName.Remove( iTmp );
+                strKernelName = strKernelName.Remove( iLastUnderscore );
             }
             return strKernelName;
         }
@@ -253,17 +253,17 @@ namespace LorbeVan.CLProfiler
         {
             string strActualText = str.Trim();
             // Check if the leading char is "
-            int iLastBlank;
+            int iFirstBlank;
             if ('"' != strActualText[0])
             {
 
-                iLastBlank = strActualText.IndexOf(' ');
-                if (iLastBlank < 0)
+                iFirstBlank = strActualText.IndexOf(' ');
+                if (iFirstBlank < 0)
                 {
                     return str;
                 }
                 
-                return strActualText.Substring( 0, iLastBlank);
+                return strActualText.Substring( 0, iFirstBlank);
             }
             else
             {
@@ -458,36 +458,34 @@ namespace LorbeVan.CLProfiler
         /// </summary>
         public static string GetFileNameFromPath( string path )
         {
-            string retfileName= string.Empty;
             int lastslashIndex = path.LastIndexOf("\\");
             if (lastslashIndex <= 0)
             {
                 return string.Empty;
             }
-            retfileName = path.Remove(0, lastslashIndex + 1);
-            return retfileName;
+            return path.Remove(0, lastslashIndex + 1);
 
         }
         public static string RemoveDupSlash( string path )
         {
-            bool metBackSlash = false;
+            bool metSlash = false;
             StringBuilder sb = new StringBuilder();
             for(int i=0;i<path.Length;i++)
             {
                 if( path[i] == '/' )
                 {
-                    if( !metBackSlash )
+                    if( !metSlash )
                     {
-                        metBackSlash = true;
+                        metSlash = true;
                         sb.Append( path[i] );
                     }
                 }
                 else
                 {
                     // Both branches append the character; only the flag reset differs.
-                    if( metBackSlash ) 
+                    if( metSlash ) 
                     {
-                        metBackSlash = false;
+                        metSlash = false;
                         sb.Append( path[i] );
                     }
                     else
@@ -505,12 +503,9 @@ namespace LorbeVan.CLProfiler
         //      c:/testa/testb.c => c:/testa/testb.c
         public static string GetURLFromFileName( string fileName )
         {
-            string retUrl;
-
             // Doubled backslashes become "//" here and are then collapsed, so "c:\\a\b" also gives
             // "c:/a/b".
-            retUrl = fileName.Replace( '\\', '/' );
-            return RemoveDupSlash( retUrl );            
+            return RemoveDupSlash( fileName.Replace( '\\', '/' ) );            
         }
 
         /// <summary>
@@ -522,61 +517,58 @@ namespace LorbeVan.CLProfiler
         public static string RemoveAFile(string path)
         {
             bool bIsFile = true;
-            string strErrMsg = string.Empty;
-            // Try to remove a file, catch the exception and output to the output window if necessary
+            string strMsg = string.Empty;
+            // Try to remove a file or directory, catch the exception and return it as the message
             try
             {
                 bool bNeedPrintMsg = false;
                 if (File.Exists(path) && (!Directory.Exists(path)))  //is a file
                 {
                     File.Delete(path);
-                    // Doubled backslashes are collapsed for display; the same variable also holds
-                    // the success text.
-                    strErrMsg = path.Replace("\\\\", "\\");
+                    // Doubled backslashes are collapsed for display.
+                    strMsg = path.Replace("\\\\", "\\");
                     bNeedPrintMsg = true;
                 }
                 else if (!File.Exists(path) && Directory.Exists(path))       // is a directory
                 {
                     bIsFile = false;
                     Directory.Delete(path);
-                    strErrMsg = path.Replace("\\\\", "\\");
+                    strMsg = path.Replace("\\\\", "\\");
                     bNeedPrintMsg = true;
                 }
 
                 if( bNeedPrintMsg )
                 {
-                    strErrMsg = strErrMsg + ": " + Util.DELETEMSG + Environment.NewLine;
+                    strMsg = strMsg + ": " + Util.DELETEMSG + Environment.NewLine;
                 }
             }
             catch (Exception ex)
             {
-                strErrMsg = Util.UNABLEDELETEMSG + ": ";
+                strMsg = Util.UNABLEDELETEMSG + ": ";
                 // Only directory failures quote the path; file failures rely on the exception
                 // message.
                 if (!bIsFile)
                 {
-                    strErrMsg = strErrMsg + "'";
-                    strErrMsg = strErrMsg + path.Replace("\\\\", "\\");
-                    strErrMsg = strErrMsg + "'";
-                    strErrMsg = strErrMsg + ": ";
+                    strMsg = strMsg + "'";
+                    strMsg = strMsg + path.Replace("\\\\", "\\");
+                    strMsg = strMsg + "'";
+                    strMsg = strMsg + ": ";
                 }
-                strErrMsg =  strErrMsg + ex.Message;
+                strMsg =  strMsg + ex.Message;
                 // A newline is added only when the message lacks one, so every result ends as a
                 // single terminated line.
-                if (!ex.Message.EndsWith("\n")) { strErrMsg = strErrMsg + Environment.NewLine; }
+                if (!ex.Message.EndsWith("\n")) { strMsg = strMsg + Environment.NewLine; }
             }
 
-            return strErrMsg;
+            return strMsg;
         }
 
         // / => \ etc.
         public static string ToBackSlash(string path)
         {
-            string retStr;
-            retStr = path.Replace('/', '\\');
             // One pass of Replace handles pairs left to right: "c:/a//b" gives "c:\a\b", but a run
             // of three slashes still leaves two backslashes.
-            return retStr.Replace("\\\\", "\\");
+            return path.Replace('/', '\\').Replace("\\\\", "\\");
         }
 
     }
