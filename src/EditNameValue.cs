@@ -12,8 +12,8 @@ namespace LorbeVan.CLProfiler
         private System.Windows.Forms.Label nameLabel;
         private System.Windows.Forms.TextBox valueTextBox;
         private System.Windows.Forms.Label valueLabel;
-        private System.Windows.Forms.Button okeyButton;
-        private System.Windows.Forms.Button cancelBbutton;
+        private System.Windows.Forms.Button okayButton;
+        private System.Windows.Forms.Button cancelButton;
         private System.Windows.Forms.ErrorProvider errProviderOfNameValue;
 
 
@@ -33,8 +33,8 @@ namespace LorbeVan.CLProfiler
             this.nameLabel = new System.Windows.Forms.Label();
             this.valueTextBox = new System.Windows.Forms.TextBox();
             this.valueLabel = new System.Windows.Forms.Label();
-            this.okeyButton = new System.Windows.Forms.Button();
-            this.cancelBbutton = new System.Windows.Forms.Button();
+            this.okayButton = new System.Windows.Forms.Button();
+            this.cancelButton = new System.Windows.Forms.Button();
             this.errProviderOfNameValue = new System.Windows.Forms.ErrorProvider(this.components);
             ((System.ComponentModel.ISupportInitialize)(this.errProviderOfNameValue)).BeginInit();
             this.SuspendLayout();
@@ -73,29 +73,29 @@ namespace LorbeVan.CLProfiler
             this.valueLabel.TabIndex = 4;
             this.valueLabel.Text = "Variable value:";
             // 
-            // okeyButton
+            // okayButton
             // 
-            this.okeyButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.okeyButton.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.okeyButton.Enabled = false;
-            this.okeyButton.Location = new System.Drawing.Point(169, 85);
-            this.okeyButton.Name = "okeyButton";
-            this.okeyButton.Size = new System.Drawing.Size(75, 23);
-            this.okeyButton.TabIndex = 6;
-            this.okeyButton.Text = "OK";
-            this.okeyButton.UseVisualStyleBackColor = true;
-            this.okeyButton.Click += new System.EventHandler(this.OkeyButton_Click);
+            this.okayButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.okayButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.okayButton.Enabled = false;
+            this.okayButton.Location = new System.Drawing.Point(169, 85);
+            this.okayButton.Name = "okayButton";
+            this.okayButton.Size = new System.Drawing.Size(75, 23);
+            this.okayButton.TabIndex = 6;
+            this.okayButton.Text = "OK";
+            this.okayButton.UseVisualStyleBackColor = true;
+            this.okayButton.Click += new System.EventHandler(this.OkayButton_Click);
             // 
-            // cancelBbutton
+            // cancelButton
             // 
-            this.cancelBbutton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.cancelBbutton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.cancelBbutton.Location = new System.Drawing.Point(247, 85);
-            this.cancelBbutton.Name = "cancelBbutton";
-            this.cancelBbutton.Size = new System.Drawing.Size(75, 23);
-            this.cancelBbutton.TabIndex = 7;
-            this.cancelBbutton.Text = "Cancel";
-            this.cancelBbutton.UseVisualStyleBackColor = true;
+            this.cancelButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.cancelButton.Location = new System.Drawing.Point(247, 85);
+            this.cancelButton.Name = "cancelButton";
+            this.cancelButton.Size = new System.Drawing.Size(75, 23);
+            this.cancelButton.TabIndex = 7;
+            this.cancelButton.Text = "Cancel";
+            this.cancelButton.UseVisualStyleBackColor = true;
             // 
             // errProviderOfNameValue
             // 
@@ -104,13 +104,13 @@ namespace LorbeVan.CLProfiler
             // 
             // EditNameValue
             // 
-            this.AcceptButton = this.okeyButton;
+            this.AcceptButton = this.okayButton;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.CancelButton = this.cancelBbutton;
+            this.CancelButton = this.cancelButton;
             this.ClientSize = new System.Drawing.Size(348, 114);
-            this.Controls.Add(this.cancelBbutton);
-            this.Controls.Add(this.okeyButton);
+            this.Controls.Add(this.cancelButton);
+            this.Controls.Add(this.okayButton);
             this.Controls.Add(this.valueTextBox);
             this.Controls.Add(this.valueLabel);
             this.Controls.Add(this.nameTextBox);
@@ -154,7 +154,7 @@ namespace LorbeVan.CLProfiler
             this.Text += " " + "Environment Variable";
         }
 
-        private void OkeyButton_Click(object sender, System.EventArgs e)
+        private void OkayButton_Click(object sender, System.EventArgs e)
         {
             if (!InputsAreValid(true))
             {
@@ -168,7 +168,7 @@ namespace LorbeVan.CLProfiler
 
         private bool InputsAreValid(bool showMsg)
         {
-            return (NameIsValid(showMsg) && ValueIsValid(showMsg? false:showMsg));
+            return (NameIsValid(showMsg) && ValueIsValid(false));
         }
 
         private bool NameIsValid(bool showMsg)
@@ -245,14 +245,14 @@ namespace LorbeVan.CLProfiler
         {
             this.errProviderOfNameValue.Clear();
             NameIsValid(true);
-            okeyButton.Enabled = InputsAreValid(false);
+            okayButton.Enabled = InputsAreValid(false);
         }
 
         private void ValueTextBox_TextChanged(object sender, System.EventArgs e)
         {
             this.errProviderOfNameValue.Clear();
             ValueIsValid(true);
-            okeyButton.Enabled = InputsAreValid(false);
+            okayButton.Enabled = InputsAreValid(false);
         }
     }
 }

@@ -131,12 +131,12 @@ namespace LorbeVan.CLProfiler
             this.Text = dlgHeading;
             this.listSelectionGroupBox.Text = itemDescription;
 
-            foreach (string counter in items)
+            foreach (string item in items)
             {
-                if (counter.Trim().Length > 0)
+                if (item.Trim().Length > 0)
                 {
                     this.itemListBox.BeginUpdate();
-                    this.itemListBox.Items.Add(counter);
+                    this.itemListBox.Items.Add(item);
                     this.itemListBox.EndUpdate();
                 }
             }

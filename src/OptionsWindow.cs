@@ -23,8 +23,8 @@ namespace LorbeVan.CLProfiler
             InitializeComponent();
 
             //initialize the min and max values of controls (to avoid displaying 0,0 when window is first loaded)
-            intervalUpDown.Minimum = 1;
-            intervalUpDown.Maximum = uint.MaxValue;
+            intervalUpDown.Minimum = GlobalSettings.APITraceOptions.MinTimeoutInterval;
+            intervalUpDown.Maximum = GlobalSettings.APITraceOptions.MaxTimeoutInterval;
 
             // API count min and max values
             maxAPIsUpDown.Minimum = 0;
@@ -331,7 +331,7 @@ namespace LorbeVan.CLProfiler
         {
             if (!loadingCounters)
             {
-                if (counterSelectionTreeView.NumSelected > 640)
+                if (counterSelectionTreeView.NumSelected > CounterManager.MAXSELECTEDCOUNTERS)
                 {
                     counterSelectionLabel.ForeColor = Color.Red;
                 }
@@ -351,7 +351,7 @@ namespace LorbeVan.CLProfiler
                 
                 if (Util.IsInternalBuild())
                 {
-                    counterSelectionLabel.Text += $" (max allowed is {640})";
+                    counterSelectionLabel.Text += $" (max allowed is {CounterManager.MAXSELECTEDCOUNTERS})";
                 }
             }
         }
@@ -657,7 +657,7 @@ namespace LorbeVan.CLProfiler
             GlobalSettings.Instance.Updater.ScheduleChangedEvent += new EventHandler(Updater_ScheduleChangedEvent);
         }// OptionsWindow_Shown
 
-        private void TraceSumCB_CheckedChanged(object sender, EventArgs e)
+        private void TraceSumRB_CheckedChanged(object sender, EventArgs e)
         {
             traceAPIRuleTV.Enabled = this.traceSumRB.Checked;
             rulesLabel.Enabled = this.traceSumRB.Checked;
@@ -787,7 +787,7 @@ namespace LorbeVan.CLProfiler
             UpdateIntervalUI();
         }
 
-        private void FrequencyRadioButton_Click(object sender, EventArgs e)
+        private void FrequencyRadioButton_CheckedChanged(object sender, EventArgs e)
         {
             RefreshUpdateLabels();
         }
@@ -1168,7 +1168,7 @@ namespace LorbeVan.CLProfiler
             // 
             resources.ApplyResources(this.traceSumRB, "traceSumRB");
             this.traceSumRB.Name = "traceSumRB";
-            this.traceSumRB.CheckedChanged += new System.EventHandler(this.TraceSumCB_CheckedChanged);
+            this.traceSumRB.CheckedChanged += new System.EventHandler(this.TraceSumRB_CheckedChanged);
             // 
             // traceStackCB
             // 
@@ -1363,7 +1363,7 @@ namespace LorbeVan.CLProfiler
             this.every30DaysRadioButton.Name = "every30DaysRadioButton";
             this.every30DaysRadioButton.TabStop = true;
             this.every30DaysRadioButton.UseVisualStyleBackColor = true;
-            this.every30DaysRadioButton.CheckedChanged += new System.EventHandler(this.FrequencyRadioButton_Click);
+            this.every30DaysRadioButton.CheckedChanged += new System.EventHandler(this.FrequencyRadioButton_CheckedChanged);
             // 
             // every7DaysRadioButton
             // 
@@ -1371,7 +1371,7 @@ namespace LorbeVan.CLProfiler
             this.every7DaysRadioButton.Name = "every7DaysRadioButton";
             this.every7DaysRadioButton.TabStop = true;
             this.every7DaysRadioButton.UseVisualStyleBackColor = true;
-            this.every7DaysRadioButton.CheckedChanged += new System.EventHandler(this.FrequencyRadioButton_Click);
+            this.every7DaysRadioButton.CheckedChanged += new System.EventHandler(this.FrequencyRadioButton_CheckedChanged);
             // 
             // onceADayRadioButton
             // 
@@ -1379,7 +1379,7 @@ namespace LorbeVan.CLProfiler
             this.onceADayRadioButton.Name = "onceADayRadioButton";
             this.onceADayRadioButton.TabStop = true;
             this.onceADayRadioButton.UseVisualStyleBackColor = true;
-            this.onceADayRadioButton.CheckedChanged += new System.EventHandler(this.FrequencyRadioButton_Click);
+            this.onceADayRadioButton.CheckedChanged += new System.EventHandler(this.FrequencyRadioButton_CheckedChanged);
             // 
             // everyStartupRadioButton
             // 
@@ -1387,7 +1387,7 @@ namespace LorbeVan.CLProfiler
             this.everyStartupRadioButton.Name = "everyStartupRadioButton";
             this.everyStartupRadioButton.TabStop = true;
             this.everyStartupRadioButton.UseVisualStyleBackColor = true;
-            this.everyStartupRadioButton.CheckedChanged += new System.EventHandler(this.FrequencyRadioButton_Click);
+            this.everyStartupRadioButton.CheckedChanged += new System.EventHandler(this.FrequencyRadioButton_CheckedChanged);
             // 
             // updateStatusLabel
             // 

@@ -92,7 +92,7 @@ namespace LorbeVan.CLProfiler
         const string ORIGINALSETTINGFULLSTR = "Original settings from Visual Studio environment";
         const string PROJFULLNAMESTR = "ProjectFullName";
         const string APPPATHSTR = "ApplicationPath";
-        const string PLATFORMCONGISTR = "PlatformConfig";
+        const string PLATFORMCONFIGSTR = "PlatformConfig";
         const string ACTPROJDIRSTR = "ActiveProjectDirectory";
         const string CMDLINEARGSTR = "CmdLineArg";
         const string MERGEENVSTR = "MergeEnvironment";
@@ -118,7 +118,7 @@ namespace LorbeVan.CLProfiler
         private ProfileSettingData modifiedData;
 
         private System.Windows.Forms.Button restoreButton;
-        private System.Windows.Forms.Button okeyButton;
+        private System.Windows.Forms.Button okayButton;
         private System.Windows.Forms.Button cancelButton;
         private System.Windows.Forms.GroupBox envGroupBox;
         private System.Windows.Forms.ListView environmentVariableListView;
@@ -159,11 +159,11 @@ namespace LorbeVan.CLProfiler
         /// </summary>
         public bool SavedSettingExist { get; set; }
         #region Public methods
-        public void LoadDialogData(string projFullName, ProfileSettingData pd, string platformCconfig, string customApplicationPath)
+        public void LoadDialogData(string projFullName, ProfileSettingData pd, string strPlatformConfig, string customApplicationPath)
         {
 
             ProjFullName = projFullName;
-            platformConfig = platformCconfig;
+            platformConfig = strPlatformConfig;
             UpdateProfSettingDataFile();
             originalData.Assign(pd);
 
@@ -584,7 +584,7 @@ namespace LorbeVan.CLProfiler
 
         #region ProfileSettingDataSave helper functions
         /// <summary>
-        /// Update the Profile settings data information to the default profile settings data file
+        /// Sets the path of the project's profile settings data file
         /// </summary>
         private void UpdateProfSettingDataFile()
         {
@@ -841,13 +841,13 @@ namespace LorbeVan.CLProfiler
                 int numProfileSetting = root.GetElementsByTagName("ProfileSetting").Count;
                 if (numProfileSetting > 0)
                 {
-                    for (int k = 0; k < (int)numProfileSetting; k++)
+                    for (int k = 0; k < numProfileSetting; k++)
                     {
                         XmlElement profileSettingElement = (XmlElement)root.ChildNodes[k];
 
 
                         string profileSettingProjName = profileSettingElement.Attributes[PROJFULLNAMESTR].Value;
-                        string profileSettingPlatformConfig = profileSettingElement.Attributes[PLATFORMCONGISTR].Value;
+                        string profileSettingPlatformConfig = profileSettingElement.Attributes[PLATFORMCONFIGSTR].Value;
 
                         if (projName == profileSettingProjName && platformConfig == profileSettingPlatformConfig)
                         {
@@ -968,13 +968,13 @@ namespace LorbeVan.CLProfiler
                     int numProfileSetting = root.GetElementsByTagName("ProfileSetting").Count;
                     if (numProfileSetting > 0)
                     {
-                        for (int k = 0; k < (int)numProfileSetting; k++)
+                        for (int k = 0; k < numProfileSetting; k++)
                         {
                             XmlElement profileSettingElement = (XmlElement)root.ChildNodes[k];
 
 
                             string profileSettingProjName = profileSettingElement.Attributes[PROJFULLNAMESTR].Value;
-                            string profileSettingPlatformConfig = profileSettingElement.Attributes[PLATFORMCONGISTR].Value;
+                            string profileSettingPlatformConfig = profileSettingElement.Attributes[PLATFORMCONFIGSTR].Value;
 
                             if (projName == profileSettingProjName && pConfig == profileSettingPlatformConfig)
                             {
@@ -1041,7 +1041,7 @@ namespace LorbeVan.CLProfiler
                     XmlElement profileSettingElement = profileSettingDoc.CreateElement("ProfileSetting");
 
 
-                    profileSettingElement.SetAttribute(PLATFORMCONGISTR, pConfig);
+                    profileSettingElement.SetAttribute(PLATFORMCONFIGSTR, pConfig);
                     profileSettingElement.SetAttribute(PROJFULLNAMESTR,  this.ProjFullName.Trim());
 
 
@@ -1065,10 +1065,10 @@ namespace LorbeVan.CLProfiler
                     mergeEnvNode.InnerText = this.mergeEnvironmentCheckBox.Checked ? "True" : "False";
                     profileSettingElement.AppendChild(mergeEnvNode);
 
-                    XmlNode useCustomSetting =
+                    XmlNode useCustomSettingNode =
                                 profileSettingDoc.CreateNode(XmlNodeType.Element, USECUSTOMSETSTR, null);
-                    useCustomSetting.InnerText = this.UseCustomSetting? "True" : "False";
-                    profileSettingElement.AppendChild(useCustomSetting);
+                    useCustomSettingNode.InnerText = this.UseCustomSetting? "True" : "False";
+                    profileSettingElement.AppendChild(useCustomSettingNode);
 
 
 
@@ -1162,30 +1162,30 @@ namespace LorbeVan.CLProfiler
             {
                 if (!SavedSettingExist) return false;
 
-                bool sameAsExiting = true;
+                bool sameAsExisting = true;
 
                 if (string.IsNullOrEmpty(this.applicationPathComboBox.Text) !=
                     string.IsNullOrEmpty(modifiedData.ApplicationPath))
-                    sameAsExiting = false;
+                    sameAsExisting = false;
                 else if (!string.IsNullOrEmpty(modifiedData.ApplicationPath) &&
                     (this.applicationPathComboBox.Text.Trim() != modifiedData.ApplicationPath.Trim()))
-                    sameAsExiting = false;
+                    sameAsExisting = false;
 
                 else if (string.IsNullOrEmpty(this.workingDirectoryComboBox.Text) !=
                     string.IsNullOrEmpty(modifiedData.WorkingDirectory))
-                    sameAsExiting = false;
+                    sameAsExisting = false;
                 else if (!string.IsNullOrEmpty(this.workingDirectoryComboBox.Text) &&
                     (this.workingDirectoryComboBox.Text.Trim() != modifiedData.WorkingDirectory.Trim()))
-                    sameAsExiting = false;
+                    sameAsExisting = false;
                 else if (string.IsNullOrEmpty(this.cmdLineArgComboBox.Text) !=
                     string.IsNullOrEmpty(modifiedData.CommandlineArgument))
-                    sameAsExiting = false;
+                    sameAsExisting = false;
                 else if (!string.IsNullOrEmpty(this.cmdLineArgComboBox.Text) &&
                     (this.cmdLineArgComboBox.Text.Trim() != modifiedData.CommandlineArgument.Trim()))
-                    sameAsExiting = false;
+                    sameAsExisting = false;
 
                 if (modifiedData.EnvVariableList.Count != this.environmentVariableListView.Items.Count)
-                    sameAsExiting = false;
+                    sameAsExisting = false;
                 else
                 {
                     string kpair;
@@ -1197,13 +1197,13 @@ namespace LorbeVan.CLProfiler
 
                         if (-1 == modifiedData.EnvVariableList.IndexOf(kpair))
                         {
-                            sameAsExiting = false;
+                            sameAsExisting = false;
                             break;
                         }
                     }
                 }
 
-                return sameAsExiting;
+                return sameAsExisting;
 
             }
             catch (System.Exception)
@@ -1242,7 +1242,7 @@ namespace LorbeVan.CLProfiler
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ProfileSetting));
             this.restoreButton = new System.Windows.Forms.Button();
-            this.okeyButton = new System.Windows.Forms.Button();
+            this.okayButton = new System.Windows.Forms.Button();
             this.cancelButton = new System.Windows.Forms.Button();
             this.envGroupBox = new System.Windows.Forms.GroupBox();
             this.newButton = new System.Windows.Forms.Button();
@@ -1276,14 +1276,14 @@ namespace LorbeVan.CLProfiler
             this.restoreButton.UseVisualStyleBackColor = true;
             this.restoreButton.Click += new System.EventHandler(this.RestoreButton_Click);
             // 
-            // okeyButton
+            // okayButton
             // 
-            resources.ApplyResources(this.okeyButton, "okeyButton");
-            this.okeyButton.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.okeyButton.MaximumSize = new System.Drawing.Size(120, 30);
-            this.okeyButton.Name = "okeyButton";
-            this.okeyButton.UseVisualStyleBackColor = true;
-            this.okeyButton.Click += new System.EventHandler(this.SaveButton_Click);
+            resources.ApplyResources(this.okayButton, "okayButton");
+            this.okayButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.okayButton.MaximumSize = new System.Drawing.Size(120, 30);
+            this.okayButton.Name = "okayButton";
+            this.okayButton.UseVisualStyleBackColor = true;
+            this.okayButton.Click += new System.EventHandler(this.SaveButton_Click);
             // 
             // cancelButton
             // 
@@ -1439,13 +1439,13 @@ namespace LorbeVan.CLProfiler
             // 
             // ProfileSetting
             // 
-            this.AcceptButton = this.okeyButton;
+            this.AcceptButton = this.okayButton;
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.CancelButton = this.cancelButton;
             this.Controls.Add(this.labelProfilesettingStatus);
             this.Controls.Add(this.restoreButton);
-            this.Controls.Add(this.okeyButton);
+            this.Controls.Add(this.okayButton);
             this.Controls.Add(this.cancelButton);
             this.Controls.Add(this.envGroupBox);
             this.Controls.Add(this.profilerSettingGroupBox);

@@ -84,7 +84,7 @@ namespace LorbeVan.CLProfiler.Tests
                 dialog.LoadDialogData(project, original, "Win32Debug", string.Empty);
                 dialog.Show();
                 Find<ComboBox>(dialog, "cmdLineArgComboBox").Text = "-n 5";
-                Find<Button>(dialog, "okeyButton").PerformClick();
+                Find<Button>(dialog, "okayButton").PerformClick();
             }
             Assert.True(File.Exists(project + ".profsetdata.xml"));
 
