@@ -39,7 +39,7 @@ namespace LorbeVan.CLProfiler
             this.BitmapResourceID = 301;
             this.BitmapIndex = 5;
 
-            this.ToolBar = new CommandID(GuidList.GuidCLProfilerCmdSet, 4096);            
+            this.ToolBar = new CommandID(GuidList.GuidCLProfilerCmdSet, PkgCmdIDList.ToolbarID);            
             this.ToolBarLocation = (int)VSTWT_LOCATION.VSTWT_TOP;
 
             OleMenuCommandService mcs = this.GetService
@@ -49,16 +49,16 @@ namespace LorbeVan.CLProfiler
 
                 #region Handling the play button
                 // Create the command for the menu item.
-                CommandID menuCommandID = new CommandID(GuidList.GuidCLProfilerCmdSet, 257);
-                MenuCommand menuItem = new MenuCommand(
+                CommandID menuCommandPlay = new CommandID(GuidList.GuidCLProfilerCmdSet, PkgCmdIDList.PlayButtonID);
+                MenuCommand menuItemPlay = new MenuCommand(
                     new EventHandler(this.ButtonPlayHandler),
-                    menuCommandID);
-                mcs.AddCommand(menuItem);
+                    menuCommandPlay);
+                mcs.AddCommand(menuItemPlay);
                 #endregion
 
                 #region Handling the play API Trace button
                 // Create the command for the menu item.
-                CommandID menuCommandAPITrace = new CommandID(GuidList.GuidCLProfilerCmdSet, 260);
+                CommandID menuCommandAPITrace = new CommandID(GuidList.GuidCLProfilerCmdSet, PkgCmdIDList.APITraceButtonID);
                 MenuCommand menuItemAPITrace = new MenuCommand(
                     new EventHandler(this.ButtonAPITraceHandler),
                     menuCommandAPITrace);
@@ -67,38 +67,38 @@ namespace LorbeVan.CLProfiler
 
                 #region Handling the reset button
                 // Create the command for the menu item.
-                CommandID menuCommandID1 = new CommandID(GuidList.GuidCLProfilerCmdSet, 256);
-                MenuCommand menuItem1 = new MenuCommand(
+                CommandID menuCommandClear = new CommandID(GuidList.GuidCLProfilerCmdSet, PkgCmdIDList.ClearButtonID);
+                MenuCommand menuItemClear = new MenuCommand(
                     new EventHandler(this.ButtonClearHandler),
-                    menuCommandID1);
-                mcs.AddCommand(menuItem1);
+                    menuCommandClear);
+                mcs.AddCommand(menuItemClear);
                 #endregion
 
                 #region Handling the import button
                 // Create the command for the menu item.
-                CommandID menuCommandID2 = new CommandID(GuidList.GuidCLProfilerCmdSet, 261);
-                MenuCommand menuItem2 = new MenuCommand(
+                CommandID menuCommandImport = new CommandID(GuidList.GuidCLProfilerCmdSet, PkgCmdIDList.ImportButtonID);
+                MenuCommand menuItemImport = new MenuCommand(
                     new EventHandler(this.ButtonImportHandler),
-                    menuCommandID2);
-                mcs.AddCommand(menuItem2);
+                    menuCommandImport);
+                mcs.AddCommand(menuItemImport);
                 #endregion
 
                 #region Handling the settings button
                 // Create the command for the menu item.
-                CommandID menuCommandID3 = new CommandID(GuidList.GuidCLProfilerCmdSet, 258);
-                MenuCommand menuItem3 = new MenuCommand(
+                CommandID menuCommandSettings = new CommandID(GuidList.GuidCLProfilerCmdSet, PkgCmdIDList.SettingsButtonID);
+                MenuCommand menuItemSettings = new MenuCommand(
                     new EventHandler(this.ButtonSettingsHandler),
-                    menuCommandID3);
-                mcs.AddCommand(menuItem3);
+                    menuCommandSettings);
+                mcs.AddCommand(menuItemSettings);
                 #endregion
 
                 #region Handling the help button
                 // Create the command for the menu item.
-                CommandID menuCommandID4 = new CommandID(GuidList.GuidCLProfilerCmdSet, 259);
-                MenuCommand menuItem4 = new MenuCommand(
+                CommandID menuCommandHelp = new CommandID(GuidList.GuidCLProfilerCmdSet, PkgCmdIDList.HelpButtonID);
+                MenuCommand menuItemHelp = new MenuCommand(
                     new EventHandler(this.ButtonHelpHandler),
-                    menuCommandID4);
-                mcs.AddCommand(menuItem4);
+                    menuCommandHelp);
+                mcs.AddCommand(menuItemHelp);
                 #endregion
             }
 
@@ -692,8 +692,8 @@ namespace LorbeVan.CLProfiler
 
             // Finding current platform and config.
             Array startupProjects = (Array)dte.Solution.SolutionBuild.StartupProjects;
-            string solutionName = startupProjects.GetValue(0).ToString();
-            EnvDTE.Project project = SolutionUtil.GetProject(dte.Solution, solutionName);
+            string startupProjectName = startupProjects.GetValue(0).ToString();
+            EnvDTE.Project project = SolutionUtil.GetProject(dte.Solution, startupProjectName);
             string strPlatformConfig = project.ConfigurationManager.ActiveConfiguration.PlatformName + project.ConfigurationManager.ActiveConfiguration.ConfigurationName;
             string strProjFullName = project.FullName;
 
@@ -844,15 +844,15 @@ namespace LorbeVan.CLProfiler
             bool mergeEnvironment = false;
             string strProjectEnvironment = string.Empty;
             string projectWorkingDir = string.Empty;
-            bool profileChild = false;
-            string entryFunctionName = string.Empty;
+            bool projectCommandUsed = false;
+            string strProjectCommandArguments = string.Empty;
             bool errInSetting = false;
             string strErrMessage = string.Empty;
             bool continueProfiling = true; 
 
             try
             {
-                errInSetting = !SessionManager.Instance.GetParametersForProfiling(ref dte, ref strProjectCommand, ref profileChild, ref entryFunctionName, ref projectWorkingDir,
+                errInSetting = !SessionManager.Instance.GetParametersForProfiling(ref dte, ref strProjectCommand, ref projectCommandUsed, ref strProjectCommandArguments, ref projectWorkingDir,
                     ref mergeEnvironment, ref strProjectEnvironment, ref strErrMessage, ref continueProfiling);
                 if (false == continueProfiling)
                 {
@@ -864,7 +864,7 @@ namespace LorbeVan.CLProfiler
                 continueProfiling = ShowProfileSettingDialog(
                     ref dte,
                     ref strProjectCommand,
-                    ref entryFunctionName,
+                    ref strProjectCommandArguments,
                     ref projectWorkingDir,
                      ref mergeEnvironment,
                     ref strProjectEnvironment,
@@ -876,8 +876,8 @@ namespace LorbeVan.CLProfiler
                     return;
                 }
 
-                SessionManager.Instance.SetParametersForProfiling(strProjectCommand, profileChild,
-                        entryFunctionName, projectWorkingDir,
+                SessionManager.Instance.SetParametersForProfiling(strProjectCommand, projectCommandUsed,
+                        strProjectCommandArguments, projectWorkingDir,
                         mergeEnvironment,
                         strProjectEnvironment);
 

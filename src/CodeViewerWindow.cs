@@ -52,7 +52,7 @@ namespace LorbeVan.CLProfiler
         {
             get
             {
-                return (System.Windows.Forms.IWin32Window)control;
+                return control;
             }
         }
 
@@ -76,14 +76,14 @@ namespace LorbeVan.CLProfiler
             // save session for use later
             CurrentSession = session;
 
-            string strXPSPrefix = "//" + SessionManager.Instance.FilePrefix;
+            string strFilePrefix = "//" + SessionManager.Instance.FilePrefix;
 
             // see if we have any isa and il data
             bool loadedFile = false;
-            loadedFile |= LoadASMFile(session.OutputDirectory + strXPSPrefix, strKernelName);
-            loadedFile |= LoadCLFile(session.OutputDirectory + strXPSPrefix, strKernelName);
-            loadedFile |= LoadILFile(session.OutputDirectory + strXPSPrefix, strKernelName);
-            loadedFile |= LoadISAFile(session.OutputDirectory + strXPSPrefix, strKernelName);
+            loadedFile |= LoadASMFile(session.OutputDirectory + strFilePrefix, strKernelName);
+            loadedFile |= LoadCLFile(session.OutputDirectory + strFilePrefix, strKernelName);
+            loadedFile |= LoadILFile(session.OutputDirectory + strFilePrefix, strKernelName);
+            loadedFile |= LoadISAFile(session.OutputDirectory + strFilePrefix, strKernelName);
             return loadedFile;
         }
 

@@ -58,12 +58,12 @@ namespace LorbeVan.CLProfiler
                 string[] headers = profileData[0].Split(listSeparator);
                 foreach (string item in headers)
                 {
-                    DataColumn colFirst = new DataColumn();
-                    colFirst.DataType = System.Type.GetType("System.String");
-                    colFirst.ColumnName = item.Trim(' ');
-                    colFirst.ReadOnly = true;
-                    colFirst.Unique = false;
-                    dt.Columns.Add(colFirst);
+                    DataColumn column = new DataColumn();
+                    column.DataType = System.Type.GetType("System.String");
+                    column.ColumnName = item.Trim(' ');
+                    column.ReadOnly = true;
+                    column.Unique = false;
+                    dt.Columns.Add(column);
 
                 }
 

@@ -161,9 +161,9 @@ namespace LorbeVan.CLProfiler
         {
             this.editTimer.Stop();
             this.timerEdit = true;
-            string savedNodeText1 = this.savedNodeText;
+            string textToEdit = this.savedNodeText;
             this.savedNodeText = this.sessionExplorer.SelectedNode.Text;
-            this.sessionExplorer.SelectedNode.Text = savedNodeText1;
+            this.sessionExplorer.SelectedNode.Text = textToEdit;
             this.sessionExplorer.SelectedNode.BeginEdit();
         }
     }

@@ -49,7 +49,7 @@ namespace LorbeVan.CLProfiler
             this.BitmapIndex = 4;
 
             // Init tool bar
-            this.ToolBar = new CommandID(GuidList.GuidCLProfilerCmdSet, 4096);
+            this.ToolBar = new CommandID(GuidList.GuidCLProfilerCmdSet, PkgCmdIDList.ToolbarID);
 
 
             this.ToolBarLocation = (int)VSTWT_LOCATION.VSTWT_TOP;
@@ -59,22 +59,22 @@ namespace LorbeVan.CLProfiler
             if (null != mcs)
             {
                 // Play session button
-                CommandID menuCommandIDProfileRun = new CommandID(GuidList.GuidCLProfilerCmdSet, 257);
+                CommandID menuCommandIDProfileRun = new CommandID(GuidList.GuidCLProfilerCmdSet, PkgCmdIDList.PlayButtonID);
                 MenuCommand buttonPlay = new MenuCommand(new EventHandler(this.ButtonPlayHandler), menuCommandIDProfileRun);
                 mcs.AddCommand(buttonPlay);
 
                 // Clear session list button
-                CommandID menuCommandIDClearSession = new CommandID(GuidList.GuidCLProfilerCmdSet, 256);
+                CommandID menuCommandIDClearSession = new CommandID(GuidList.GuidCLProfilerCmdSet, PkgCmdIDList.ClearButtonID);
                 MenuCommand buttonClear = new MenuCommand(new EventHandler(this.ButtonClearHandler), menuCommandIDClearSession);
                 mcs.AddCommand(buttonClear);
 
                 // Setting up counters button
-                CommandID menuCommandIDSetting = new CommandID(GuidList.GuidCLProfilerCmdSet, 258);
+                CommandID menuCommandIDSetting = new CommandID(GuidList.GuidCLProfilerCmdSet, PkgCmdIDList.SettingsButtonID);
                 MenuCommand buttonSettings = new MenuCommand(new EventHandler(this.ButtonSettingsHandler), menuCommandIDSetting);
                 mcs.AddCommand(buttonSettings);
 
                 // Help button
-                CommandID menuCommandIDHelp = new CommandID(GuidList.GuidCLProfilerCmdSet, 259);
+                CommandID menuCommandIDHelp = new CommandID(GuidList.GuidCLProfilerCmdSet, PkgCmdIDList.HelpButtonID);
                 MenuCommand buttonHelp = new MenuCommand(new EventHandler(this.ButtonHelpHandler), menuCommandIDHelp);
                 mcs.AddCommand(buttonHelp);
             }
@@ -94,7 +94,7 @@ namespace LorbeVan.CLProfiler
         {
             get
             {
-                return (IWin32Window)this.control;
+                return this.control;
             }
         }
 

@@ -175,9 +175,7 @@ namespace LorbeVan.CLProfiler
 
                     if (window != null)
                     {
-                        bool ok = window.LoadSession(CurrentSession, strKernelName);
-
-                        if (ok)
+                        if (window.LoadSession(CurrentSession, strKernelName))
                         {
                             package.ShowCodeViewerWindow(null, null);
                         }

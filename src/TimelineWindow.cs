@@ -57,7 +57,7 @@ namespace LorbeVan.CLProfiler
 
         public Boolean LoadTimeline(Session session, out String strError)
         {
-            if ((object)CurrentSession != (object)session)
+            if (CurrentSession != session)
             {
                 if (wrapperControl.LoadTimeline(session))
                 {
