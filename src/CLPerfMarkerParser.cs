@@ -60,16 +60,16 @@ namespace LorbeVan.CLProfiler
                         {
 
                             //the line after the header holds the version
-                            string tmpline = sr.ReadLine();
+                            string versionLine = sr.ReadLine();
 
-                            string[] verstring = tmpline.Split(new char[] { '=' });
+                            string[] versionTokens = versionLine.Split(new char[] { '=' });
 
                             int major;
                             int minor;
 
-                            if (verstring.Length == 2)
+                            if (versionTokens.Length == 2)
                             {
-                                version = verstring[1];
+                                version = versionTokens[1];
                                 if (Session.ParseVersionString(version, out major, out minor) == false)
                                 {
                                     return;
@@ -84,12 +84,12 @@ namespace LorbeVan.CLProfiler
                             while (!sr.EndOfStream)
                             {
                                 //The next line is the numeric thread ID
-                                string returnval = sr.ReadLine();
+                                string threadId = sr.ReadLine();
 
                                 //add a new TimelineBranch for this thread
                                 TimelineBranch perThreadParent = new TimelineBranch(markerBranch);
 
-                                perThreadParent.Text = String.Format("Host Thread {0}", returnval);
+                                perThreadParent.Text = String.Format("Host Thread {0}", threadId);
 
                                 ParsePerfMarkerPerThread(sr, perThreadParent);
 
@@ -154,7 +154,7 @@ namespace LorbeVan.CLProfiler
         }
 
         //Called for each host thread
-        void ParsePerfMarkerPerThread(StreamReader sr, TimelineBranch markerBranch)
+        void ParsePerfMarkerPerThread(StreamReader sr, TimelineBranch threadBranch)
         {
             //first line is the number of entries in this thread
             if (sr.EndOfStream == false)
@@ -167,7 +167,7 @@ namespace LorbeVan.CLProfiler
                 if (int.TryParse(numEntriesStr, out numEntries))
                 {
                     //each thread has a parent
-                    TimelineBranch curParent = markerBranch;
+                    TimelineBranch curParent = threadBranch;
 
 
                     Stack<ulong> startTimeStack = new Stack<ulong>();

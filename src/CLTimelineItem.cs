@@ -83,7 +83,6 @@ namespace LorbeVan.CLProfiler
             stringTime = timeInMilliSecond.ToString("F3");
             tooltip.Add("clEnqueue API End Time", string.Format("{0} millisecond", stringTime));
             timerDifference = CPUItem.EndTime - CPUItem.StartTime;
-            stringTime = GetDurationString(timerDifference);
             tooltip.Add("clEnqueue API Duration", GetDurationString(timerDifference));
             tooltip.Add("clEnqueue Call Index", APIIndex.ToString());
         }

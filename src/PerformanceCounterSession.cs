@@ -16,10 +16,10 @@ namespace LorbeVan.CLProfiler
             base.SearchForAdditionalFiles();
             try
             {
-                string csvFile = OutputDirectory + ".CounterFile.csl";
-                if (File.Exists(csvFile))
+                string counterFile = OutputDirectory + ".CounterFile.csl";
+                if (File.Exists(counterFile))
                 {
-                    AddAdditionalFile(csvFile);
+                    AddAdditionalFile(counterFile);
                 }
             }
             catch

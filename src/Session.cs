@@ -178,7 +178,7 @@ namespace LorbeVan.CLProfiler
         {
             get
             {
-                    if (ProjectName == "Unknown Project")
+                    if (ProjectName == SessionManager.UNKNOWNPROJECT)
                     {
                         if (!isPropertySectionLoaded)
                         {
@@ -197,7 +197,7 @@ namespace LorbeVan.CLProfiler
                         }
                         else
                         {
-                            return "Unknown Project";
+                            return SessionManager.UNKNOWNPROJECT;
                         }
                     }
                     else
@@ -495,14 +495,14 @@ namespace LorbeVan.CLProfiler
         private void AddProperty(string input)
         {
             // Adding input to the ordered list
-            string[] tmpary = input.Split(new char[] { '=' }, 2);
+            string[] keyValue = input.Split(new char[] { '=' }, 2);
             string key = string.Empty;
             string value = string.Empty;
 
-            if (tmpary.Length == 2)
+            if (keyValue.Length == 2)
             {
-                key = tmpary[0].Trim();
-                value = tmpary[1];
+                key = keyValue[0].Trim();
+                value = keyValue[1];
             }
 
             Properties[key] = value;
@@ -556,8 +556,7 @@ namespace LorbeVan.CLProfiler
         /// <remarks/>
         private bool LoadOccupancyFile()
         {
-            string occupancyFile = string.Empty;
-            occupancyFile = OutputDirectory + "\\" + Path.GetFileNameWithoutExtension(OutputFileName) + ".occupancy";
+            string occupancyFile = OutputDirectory + "\\" + Path.GetFileNameWithoutExtension(OutputFileName) + ".occupancy";
 
             if (!File.Exists(occupancyFile))
             {
@@ -570,8 +569,8 @@ namespace LorbeVan.CLProfiler
             {
                 using (StreamReader sr = new StreamReader(occupancyFile))
                 {
-                    bool propertyAdded = true;
-                    while ((propertyAdded) && (!sr.EndOfStream))
+                    bool inHeader = true;
+                    while ((inHeader) && (!sr.EndOfStream))
                     {
                         string line = sr.ReadLine();
                         if (line == string.Empty || line[0] == '#')
@@ -580,15 +579,15 @@ namespace LorbeVan.CLProfiler
                             int propVersionMinor;
 
                             string str = line == string.Empty ? line : line.Substring(1);
-                            string[] tmpary = str.Split('=');
-                            if ((tmpary.Length == 2) && (tmpary[0].Trim() == "ProfilerVersion"))
+                            string[] keyValue = str.Split('=');
+                            if ((keyValue.Length == 2) && (keyValue[0].Trim() == "ProfilerVersion"))
                             {
-                                ParseVersionString(tmpary[1], out propVersionMajor, out propVersionMinor);
+                                ParseVersionString(keyValue[1], out propVersionMajor, out propVersionMinor);
                             }
                         }
                         else
                         {
-                            propertyAdded = false;
+                            inHeader = false;
                         }
                     }
 
@@ -597,9 +596,9 @@ namespace LorbeVan.CLProfiler
                         string line = sr.ReadLine();
                         if (!string.IsNullOrEmpty(line))
                         {
-                            char[] charsToTrim = { ',' };
-                            string[] tmpary = line.Split(charsToTrim, StringSplitOptions.RemoveEmptyEntries);
-                            if (tmpary.Length != 24)
+                            char[] separators = { ',' };
+                            string[] fields = line.Split(separators, StringSplitOptions.RemoveEmptyEntries);
+                            if (fields.Length != 24)
                             {
                                 OccupancyTable.Clear();
                                 return false;
@@ -628,31 +627,31 @@ namespace LorbeVan.CLProfiler
                             uint wavesLimitedByWorkgroup;
                             double occupancy;
 
-                            string kernelName = tmpary[1];
-                            string deviceName = tmpary[2];
+                            string kernelName = fields[1];
+                            string deviceName = fields[2];
 
-                            if (uint.TryParse(tmpary[0], out threadId) &&
-                                uint.TryParse(tmpary[3], out computeUnits) &&
-                                uint.TryParse(tmpary[4], out maxWavesPerComputeUnit) &&
-                                uint.TryParse(tmpary[5], out maxWGPerComputeUnit) &&
-                                uint.TryParse(tmpary[6], out maxVGPRs) &&
-                                uint.TryParse(tmpary[7], out maxSGPRs) &&
-                                uint.TryParse(tmpary[8], out maxLDS) &&
-                                uint.TryParse(tmpary[9], out usedVGPRs) &&
-                                uint.TryParse(tmpary[10], out usedSGPRs) &&
-                                uint.TryParse(tmpary[11], out usedLDS) &&
-                                uint.TryParse(tmpary[12], out wavefrontSize) &&
-                                uint.TryParse(tmpary[13], out workGroupSize) &&
-                                uint.TryParse(tmpary[14], out wavesPerWorkGroup) &&
-                                uint.TryParse(tmpary[15], out maxWorkGroupSize) &&
-                                uint.TryParse(tmpary[16], out maxWavesPerWorkGroup) &&
-                                uint.TryParse(tmpary[17], out globalWorkSize) &&
-                                uint.TryParse(tmpary[18], out maxGlobalWorkSize) &&
-                                uint.TryParse(tmpary[19], out wavesLimitedByVGPR) &&
-                                uint.TryParse(tmpary[20], out wavesLimitedBySGPR) &&
-                                uint.TryParse(tmpary[21], out wavesLimitedByLDS) &&
-                                uint.TryParse(tmpary[22], out wavesLimitedByWorkgroup) &&
-                                double.TryParse(tmpary[23], NumberStyles.Float, CultureInfo.InvariantCulture, out occupancy))
+                            if (uint.TryParse(fields[0], out threadId) &&
+                                uint.TryParse(fields[3], out computeUnits) &&
+                                uint.TryParse(fields[4], out maxWavesPerComputeUnit) &&
+                                uint.TryParse(fields[5], out maxWGPerComputeUnit) &&
+                                uint.TryParse(fields[6], out maxVGPRs) &&
+                                uint.TryParse(fields[7], out maxSGPRs) &&
+                                uint.TryParse(fields[8], out maxLDS) &&
+                                uint.TryParse(fields[9], out usedVGPRs) &&
+                                uint.TryParse(fields[10], out usedSGPRs) &&
+                                uint.TryParse(fields[11], out usedLDS) &&
+                                uint.TryParse(fields[12], out wavefrontSize) &&
+                                uint.TryParse(fields[13], out workGroupSize) &&
+                                uint.TryParse(fields[14], out wavesPerWorkGroup) &&
+                                uint.TryParse(fields[15], out maxWorkGroupSize) &&
+                                uint.TryParse(fields[16], out maxWavesPerWorkGroup) &&
+                                uint.TryParse(fields[17], out globalWorkSize) &&
+                                uint.TryParse(fields[18], out maxGlobalWorkSize) &&
+                                uint.TryParse(fields[19], out wavesLimitedByVGPR) &&
+                                uint.TryParse(fields[20], out wavesLimitedBySGPR) &&
+                                uint.TryParse(fields[21], out wavesLimitedByLDS) &&
+                                uint.TryParse(fields[22], out wavesLimitedByWorkgroup) &&
+                                double.TryParse(fields[23], NumberStyles.Float, CultureInfo.InvariantCulture, out occupancy))
                             {
                                 OccupancyInfo oi = new OccupancyInfo(threadId, kernelName, deviceName, computeUnits, maxWavesPerComputeUnit, maxWGPerComputeUnit, maxVGPRs, maxSGPRs, maxLDS, usedVGPRs, usedSGPRs, usedLDS, wavefrontSize, workGroupSize, wavesPerWorkGroup, maxWorkGroupSize, maxWavesPerWorkGroup, globalWorkSize, maxGlobalWorkSize, wavesLimitedByVGPR, wavesLimitedBySGPR, wavesLimitedByLDS, wavesLimitedByWorkgroup, occupancy);
                                 if (OccupancyTable.ContainsKey(threadId))

@@ -110,8 +110,8 @@ namespace LorbeVan.CLProfiler
             // Both history events share one handler that re-reads both flags, so the buttons
             // follow the browser history. They start disabled because a new browser has no
             // history.
-            this.webBrowser.CanGoBackChanged += new EventHandler(this.WebBrowser_UpdateNavButt);
-            this.webBrowser.CanGoForwardChanged += new EventHandler(this.WebBrowser_UpdateNavButt);
+            this.webBrowser.CanGoBackChanged += new EventHandler(this.WebBrowser_UpdateNavButtons);
+            this.webBrowser.CanGoForwardChanged += new EventHandler(this.WebBrowser_UpdateNavButtons);
             // Title changes drive the list sync after back or forward. Navigated handles links
             // that carry thread and sequence ids.
             this.webBrowser.DocumentTitleChanged += new EventHandler(this.WebBrowser_DocumentTitleChanged);
@@ -204,8 +204,8 @@ namespace LorbeVan.CLProfiler
 
             this.webBrowser.Dock = System.Windows.Forms.DockStyle.Fill;
             this.webBrowser.ScriptErrorsSuppressed = false;
-            this.webBrowser.CanGoBackChanged += new EventHandler(this.WebBrowser_UpdateNavButt);
-            this.webBrowser.CanGoForwardChanged += new EventHandler(this.WebBrowser_UpdateNavButt);
+            this.webBrowser.CanGoBackChanged += new EventHandler(this.WebBrowser_UpdateNavButtons);
+            this.webBrowser.CanGoForwardChanged += new EventHandler(this.WebBrowser_UpdateNavButtons);
             this.webBrowser.DocumentTitleChanged += new EventHandler(this.WebBrowser_DocumentTitleChanged);
             this.webBrowser.Navigated += new WebBrowserNavigatedEventHandler(this.WebBrowser_Navigated);
 
@@ -366,8 +366,7 @@ namespace LorbeVan.CLProfiler
                 int count = 0;
                 foreach (object item in this.toolStripComboBox.Items)
                 {
-                    string temp = (string)item;
-                    if (pageTitle == temp)
+                    if (pageTitle == (string)item)
                     {
                         index = count;
                         break;
@@ -390,7 +389,7 @@ namespace LorbeVan.CLProfiler
         /// </summary>
         /// <param name="sender">A generic Object</param>
         /// <param name="e">Event arguments</param>
-        private void WebBrowser_UpdateNavButt(object sender, EventArgs e)
+        private void WebBrowser_UpdateNavButtons(object sender, EventArgs e)
         {
             this.toolStripButtonNext.Enabled = this.webBrowser.CanGoForward;
             this.toolStripButtonPrev.Enabled = this.webBrowser.CanGoBack;

@@ -138,13 +138,13 @@ namespace LorbeVan.CLProfiler
 
                     if (!sr.EndOfStream)
                     {
-                        string str = sr.ReadLine();
-                        string[] tmpary = str.Split('=');
-                        if (tmpary.Length == 2)
+                        string versionLine = sr.ReadLine();
+                        string[] versionTokens = versionLine.Split('=');
+                        if (versionTokens.Length == 2)
                         {
                             int majorVersion;
                             int minorVersion;
-                            ParseVersionString(tmpary[1], out majorVersion, out minorVersion);
+                            ParseVersionString(versionTokens[1], out majorVersion, out minorVersion);
                         }
                         else
                         {
@@ -178,13 +178,13 @@ namespace LorbeVan.CLProfiler
                             for (int i = 0; i < callCount; i++)
                             {
                                 line = sr.ReadLine();
-                                char[] charsToTrim = { '\t', ' ' };
-                                string[] tmpary = line.Split(charsToTrim, StringSplitOptions.RemoveEmptyEntries);
+                                char[] separators = { '\t', ' ' };
+                                string[] fields = line.Split(separators, StringSplitOptions.RemoveEmptyEntries);
                                 SymbolInfo si = null;
-                                if (tmpary.Length == 4)
+                                if (fields.Length == 4)
                                 {
                                     int linenum;
-                                    if (!int.TryParse(tmpary[2], out linenum))
+                                    if (!int.TryParse(fields[2], out linenum))
                                     {
                                         si = new SymbolInfo(string.Empty, string.Empty, string.Empty, 0);
                                         symList.Add(si);
@@ -192,7 +192,7 @@ namespace LorbeVan.CLProfiler
                                     }
                                     else
                                     {
-                                        si = new SymbolInfo(tmpary[0], tmpary[1], tmpary[3], linenum);
+                                        si = new SymbolInfo(fields[0], fields[1], fields[3], linenum);
                                         symList.Add(si);
                                     }
                                 }

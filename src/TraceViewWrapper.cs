@@ -158,7 +158,7 @@ namespace LorbeVan.CLProfiler
             queueMap = new Dictionary<int, EnqueueBranch>();
             contextMap = new Dictionary<int, TimelineBranch>();
             sumView = new SummaryView();
-            sumView.ShowTimelineViewHyperlinkClickedEvent += new OnShowTimelineViewHyperlinkClicked(SumView_Top10SummaryTableItemClickedEvent);
+            sumView.ShowTimelineViewHyperlinkClickedEvent += new OnShowTimelineViewHyperlinkClicked(SumView_ShowTimelineViewHyperlinkClickedEvent);
             sumView.ShowAPITraceViewHyperlinkClickedEvent += new OnShowAPITraceViewHyperlinkClicked(SumView_ShowAPITraceViewHyperlinkClickedEvent);
             sumView.Dock = DockStyle.Fill;
 
@@ -249,8 +249,8 @@ namespace LorbeVan.CLProfiler
         {
             string line;
             int eqPos;
-            string name;
-            string value;
+            string result;
+            string parameters;
             string api;
             int apiStartIndex = 1;
 
@@ -299,13 +299,13 @@ namespace LorbeVan.CLProfiler
                     {
                         line = session.DataArray[i];
                         eqPos = line.IndexOf('=');
-                        name = line.Substring(0, eqPos).Trim();
+                        result = line.Substring(0, eqPos).Trim();
                         line = line.Substring(eqPos + 1).Trim();
 
                         int openParenthesesIndex = line.IndexOf('(');
                         int closeParenthesesIndex = line.LastIndexOf(')');
-                        value = line.Substring(openParenthesesIndex + 1, closeParenthesesIndex - openParenthesesIndex - 1);
-                        value = value.Replace(";", "; ");
+                        parameters = line.Substring(openParenthesesIndex + 1, closeParenthesesIndex - openParenthesesIndex - 1);
+                        parameters = parameters.Replace(";", "; ");
 
                         api = line.Substring(0, openParenthesesIndex).Trim();
                         int itemIndex = itemCount;
@@ -320,8 +320,8 @@ namespace LorbeVan.CLProfiler
 
                         APIInfo info = new APIInfo(itemIndex, apiCounter);
                         info.Interface = api;
-                        info.Parameters = value;
-                        info.Result = name;
+                        info.Parameters = parameters;
+                        info.Result = result;
                         APIList.Add(info);
 
                         ++apiCounter;
@@ -359,12 +359,12 @@ namespace LorbeVan.CLProfiler
 
             TimelineBranch openCLTypeBranch = null;
             TimelineBranch openCLContextBranch = null;
-            int index = startIndex = startIndex + 1;
+            int index = startIndex + 1;
             TimelineBranch AppHostBranch = new TimelineBranch(traceView.Timeline);
             traceView.Timeline.AddBranch(AppHostBranch);
             AppHostBranch.Text = "Host";
 
-            SortedList<int, TimelineBranch> eventList = new SortedList<int, TimelineBranch>();
+            SortedList<int, TimelineBranch> contextBranches = new SortedList<int, TimelineBranch>();
             
             while (index < session.DataArray.Length - 1)
             {
@@ -487,7 +487,7 @@ namespace LorbeVan.CLProfiler
                                 {
                                     EnqueueBranch eb = this.queueMap[enqueueId];
                                     kernelBranch = eb.KernelBranch;
-                                    memBranch = this.queueMap[enqueueId].MemoryOPBranch;
+                                    memBranch = eb.MemoryOPBranch;
                                 }
                                 else
                                 {
@@ -505,7 +505,7 @@ namespace LorbeVan.CLProfiler
                                             openCLTypeBranch.Text = "OpenCL";
                                         }
                                         
-                                        eventList.Add(contextId, openCLContextBranch);
+                                        contextBranches.Add(contextId, openCLContextBranch);
                                         this.contextMap.Add(contextId, openCLContextBranch);
                                     }
                                     
@@ -623,7 +623,7 @@ namespace LorbeVan.CLProfiler
             //Init the Timeline
             if (openCLTypeBranch != null)
             {
-                foreach (TimelineBranch branch in eventList.Values)
+                foreach (TimelineBranch branch in contextBranches.Values)
                 {
                     openCLTypeBranch.AddSubBranch(branch);
                 }
@@ -775,7 +775,7 @@ namespace LorbeVan.CLProfiler
             this.traceView.SelectApiTraceCall(string.Format(HostThreadLabel, tid), (int)seqid);
         }
 
-        void SumView_Top10SummaryTableItemClickedEvent(uint tid, uint seqid)
+        void SumView_ShowTimelineViewHyperlinkClickedEvent(uint tid, uint seqid)
         {
             TimelineBranch threadBranch = traceView.Timeline.GetBranchByName(string.Format(HostThreadLabel, tid), false);
             if (threadBranch != null && threadBranch.TimelineItems.Count > seqid)
