@@ -288,8 +288,8 @@ namespace LorbeVan.CLProfiler
         /// <summary>
         /// Get latest version info
         /// </summary>
-        /// <returns>true means start checking. false means check is disabled or 
-        /// check schedule has not arrived</returns>
+        /// <returns>false when no UpdateEvent handler is attached. Otherwise true; a check that is
+        /// disabled or not yet due raises UpdateEvent with false</returns>
         public bool CheckUpdate()
         {
             if (UpdateEvent == null)
@@ -373,18 +373,18 @@ namespace LorbeVan.CLProfiler
         private void InitGUI()
         {
             gui = new AMDUpdaterGUI();
-            gui.ToolStripMenuItem2.Click += (s, e) => Process.Start(LatestVersionInfo.ProgramLocation);
-            gui.ToolStripMenuItem3.Click += (s, e) =>
+            gui.GoToWebsiteMenuItem.Click += (s, e) => Process.Start(LatestVersionInfo.ProgramLocation);
+            gui.DownloadMenuItem.Click += (s, e) =>
             {
-                if (gui.FolderBrowserDialog1.ShowDialog() == DialogResult.OK)
+                if (gui.DownloadFolderDialog.ShowDialog() == DialogResult.OK)
                 {
-                    gui.NotifyIcon1.Visible = false;
-                    DownloadUpdate(gui.FolderBrowserDialog1.SelectedPath);
+                    gui.UpdateNotifyIcon.Visible = false;
+                    DownloadUpdate(gui.DownloadFolderDialog.SelectedPath);
                 }
             };
-            gui.ToolStripComboBox1.SelectedIndexChanged += (s, e) =>
+            gui.RemindComboBox.SelectedIndexChanged += (s, e) =>
             {
-                switch (gui.ToolStripComboBox1.SelectedIndex)
+                switch (gui.RemindComboBox.SelectedIndex)
                 {
                     case 0:
                         NextCheckScheduleInDay = 1;
@@ -399,15 +399,15 @@ namespace LorbeVan.CLProfiler
                         SkipThisBuild = true;
                         break;
                 }
-                gui.ContextMenuStrip1.Close();
-                gui.NotifyIcon1.Visible = false;
+                gui.UpdateContextMenuStrip.Close();
+                gui.UpdateNotifyIcon.Visible = false;
             };
-            gui.NotifyIcon2.Click += (s, e) => gui.NotifyIcon2.Visible = false;
+            gui.DownloadNotifyIcon.Click += (s, e) => gui.DownloadNotifyIcon.Visible = false;
             // Remove the icons while the windowing system is still up
             Application.ApplicationExit += (s, e) =>
             {
-                gui.NotifyIcon1.Dispose();
-                gui.NotifyIcon2.Dispose();
+                gui.UpdateNotifyIcon.Dispose();
+                gui.DownloadNotifyIcon.Dispose();
             };
 
             // The events come from the worker threads: show the icons on the thread that created them
@@ -415,18 +415,18 @@ namespace LorbeVan.CLProfiler
             {
                 if (updateNeeded)
                 {
-                    gui.ContextMenuStrip1.BeginInvoke(new MethodInvoker(() =>
+                    gui.UpdateContextMenuStrip.BeginInvoke(new MethodInvoker(() =>
                     {
-                        gui.NotifyIcon1.Visible = true;
-                        gui.NotifyIcon1.ShowBalloonTip(10000, gui.NotifyIcon1.Text, string.Format("{0} {1}.{2}.{3}",
+                        gui.UpdateNotifyIcon.Visible = true;
+                        gui.UpdateNotifyIcon.ShowBalloonTip(10000, gui.UpdateNotifyIcon.Text, string.Format("{0} {1}.{2}.{3}",
                             LatestVersionInfo.ProgramName, LatestVersionInfo.ProgramVersionMajor, LatestVersionInfo.ProgramVersionMinor, LatestVersionInfo.ProgramVersionBuild), ToolTipIcon.Info);
                     }));
                 }
             };
-            DownloadCompleteEvent += (filePath) => gui.ContextMenuStrip1.BeginInvoke(new MethodInvoker(() =>
+            DownloadCompleteEvent += (filePath) => gui.UpdateContextMenuStrip.BeginInvoke(new MethodInvoker(() =>
             {
-                gui.NotifyIcon2.Visible = true;
-                gui.NotifyIcon2.ShowBalloonTip(10000, gui.NotifyIcon2.Text, filePath, ToolTipIcon.Info);
+                gui.DownloadNotifyIcon.Visible = true;
+                gui.DownloadNotifyIcon.ShowBalloonTip(10000, gui.DownloadNotifyIcon.Text, filePath, ToolTipIcon.Info);
             }));
         }
 
@@ -581,13 +581,13 @@ namespace LorbeVan.CLProfiler
         //Save user profile
         public void SaveUserProfile()
         {
-            XmlWriterSettings settigns = new XmlWriterSettings();
-            settigns.Indent = true;
-            settigns.IndentChars = "\t";
-            settigns.NewLineChars = "\n";
+            XmlWriterSettings settings = new XmlWriterSettings();
+            settings.Indent = true;
+            settings.IndentChars = "\t";
+            settings.NewLineChars = "\n";
             try
             {
-                XmlWriter writer = XmlWriter.Create(userProfile, settigns);
+                XmlWriter writer = XmlWriter.Create(userProfile, settings);
                 writer.WriteStartDocument();  
                 writer.WriteStartElement("Program_Info");
 
@@ -757,7 +757,7 @@ namespace LorbeVan.CLProfiler
         //Program info file path
         private string userProfile = "config.xml";
 
-        //URL where is the profile
+        //URL of the version info file
         private string versionInfoURL = String.Empty;
 
         //True if cannot load user profile
