@@ -141,15 +141,15 @@ namespace LorbeVan.CLProfiler
                                     if (result == ADL.ADL_OK)
                                     {
                                         string uniqueDeviceID = lpAdapterInfoArray.ADLAdapterInfo[i].UDID;
-                                        uniqueDeviceID = uniqueDeviceID.Substring((int)(uniqueDeviceID.IndexOf("DEV_") + 4));
-                                        uniqueDeviceID = uniqueDeviceID.Substring(0,(int) uniqueDeviceID.IndexOf("&"));
+                                        uniqueDeviceID = uniqueDeviceID.Substring(uniqueDeviceID.IndexOf("DEV_") + 4);
+                                        uniqueDeviceID = uniqueDeviceID.Substring(0, uniqueDeviceID.IndexOf("&"));
 
-                                        int tmpdevID;
-                                        if (Int32.TryParse(uniqueDeviceID, System.Globalization.NumberStyles.HexNumber, null, out tmpdevID))
+                                        int deviceID;
+                                        if (Int32.TryParse(uniqueDeviceID, System.Globalization.NumberStyles.HexNumber, null, out deviceID))
                                         {
-                                            if (devices.IndexOf(tmpdevID) == -1)
+                                            if (devices.IndexOf(deviceID) == -1)
                                             {
-                                                devices.Add(tmpdevID);
+                                                devices.Add(deviceID);
                                             }
                                         }
                                     }

@@ -17,7 +17,7 @@ namespace LorbeVan.CLProfiler
     public class CLAPIDefs
     {
         /// <summary>
-        /// OpenCL API group access
+        /// OpenCL API name to type
         /// </summary>
         private Dictionary<string, CL_FUNC_TYPE> openCLAPIMap = new Dictionary<string, CL_FUNC_TYPE>();
 

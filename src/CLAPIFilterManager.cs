@@ -45,10 +45,10 @@ namespace LorbeVan.CLProfiler
                         string line = readFile.ReadLine();
                         if (!String.IsNullOrEmpty(line))
                         {
-                            CL_FUNC_TYPE temp = CLAPIDefs.Instance.ToCLAPIType(line);
-                            if (temp != CL_FUNC_TYPE.Unknown)
+                            CL_FUNC_TYPE apiType = CLAPIDefs.Instance.ToCLAPIType(line);
+                            if (apiType != CL_FUNC_TYPE.Unknown)
                             {
-                                this.AddAPI(temp);
+                                this.AddAPI(apiType);
                             }
                         }
                     }
@@ -69,8 +69,7 @@ namespace LorbeVan.CLProfiler
                 {
                     foreach (CL_FUNC_TYPE type in this.apiFilterSet.Keys)
                     {
-                        string line = type.ToString();
-                        writeFile.WriteLine(line);
+                        writeFile.WriteLine(type.ToString());
                     }
                 }
             }

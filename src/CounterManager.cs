@@ -216,7 +216,7 @@ namespace LorbeVan.CLProfiler
 
         public int GetHWCounterCount()
         {
-            return (int)counterNamesHW.Count();
+            return counterNamesHW.Count();
         }
 
         /// <summary>
@@ -343,7 +343,7 @@ namespace LorbeVan.CLProfiler
 
         public int GetHWCounterGroupCount()
         {
-            return (int)counterGroupHW.Count();
+            return counterGroupHW.Count();
         }
 
         /// <summary>
@@ -525,7 +525,7 @@ namespace LorbeVan.CLProfiler
                 }
                 // During construction the flag list is empty, so every flag is appended. If called
                 // again, existing flags are overwritten in place.
-                int count = (int)counterCaptureOptionHW.Count();
+                int count = counterCaptureOptionHW.Count();
 
                 for (int i = 0; i < counterNamesHW.Count; i++)
                 {

@@ -46,9 +46,9 @@ namespace LorbeVan.CLProfiler
             {
                 foreach (TreeNode node in root.Nodes)
                 {
-                    foreach (TreeNode counterName in node.Nodes)
+                    foreach (TreeNode counterNode in node.Nodes)
                     {
-                        CounterManager.Instance.SetHWCounterCapture(counterName.Name, IsNodeChecked(counterName));
+                        CounterManager.Instance.SetHWCounterCapture(counterNode.Name, IsNodeChecked(counterNode));
                     }
                 }
             }
@@ -122,8 +122,8 @@ namespace LorbeVan.CLProfiler
             int CounterCount = CounterManager.Instance.GetHWCounterCount();
             for (int idx = 0; idx < CounterCount; idx++)
             {
-                bool bResult = false;
-                bool bRet = CounterManager.Instance.GetHWCounterCapture(idx, out bResult);
+                bool isCaptured = false;
+                bool bRet = CounterManager.Instance.GetHWCounterCapture(idx, out isCaptured);
                 if (bRet)
                 {
                     string counterName;
@@ -133,7 +133,7 @@ namespace LorbeVan.CLProfiler
                         TreeNode node = GetNodeByName(counterName);
                         if (node != null)
                         {
-                            if (bResult == true)
+                            if (isCaptured == true)
                             {
                                 SetCounterCheckState(node, CHECKSTATECHECKED);
                             }
@@ -153,7 +153,7 @@ namespace LorbeVan.CLProfiler
         /// </summary>
         private void UpdateLabel()
         {
-            if (this.numCounters > 640)
+            if (this.numCounters > CounterManager.MAXSELECTEDCOUNTERS)
             {
                 this.counterSelectionLabel.ForeColor = Color.Red;
             }
@@ -173,7 +173,7 @@ namespace LorbeVan.CLProfiler
 
 			if (Util.IsInternalBuild())
 			{
-                this.counterSelectionLabel.Text += " (max allowed is " + 640 + ")";
+                this.counterSelectionLabel.Text += " (max allowed is " + CounterManager.MAXSELECTEDCOUNTERS + ")";
 			}
         }
 
