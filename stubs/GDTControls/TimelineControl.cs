@@ -222,7 +222,7 @@ namespace AMD.GDTControls.Timeline
             double duration = end - item.StartTime;
             double margin = Math.Max(duration * 0.05, 5);
             zoom = Clamp(TotalDuration / (duration + 2 * margin), 1.0, MaxZoom);
-            viewOffset = (double)unchecked((long)(item.StartTime - rangeStart)) - margin;
+            viewOffset = unchecked((long)(item.StartTime - rangeStart)) - margin;
             ClampView();
 
             ScrollRowIntoView(focus.Parent);
@@ -235,7 +235,7 @@ namespace AMD.GDTControls.Timeline
         public int ToGUIPositionX(ulong time)
         {
             EnsureLayout();
-            double relative = (double)unchecked((long)(time - rangeStart));
+            double relative = unchecked((long)(time - rangeStart));
             double x = (relative - viewOffset) * rowWidth / VisibleDuration;
             return (int)Clamp(Math.Round(x), -1000000, 1000000);
         }

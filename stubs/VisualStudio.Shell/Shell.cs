@@ -164,7 +164,7 @@ namespace Microsoft.VisualStudio.Shell
                 }
                 return menuCommandService;
             }
-            IServiceProvider parent = (IServiceProvider)Package ?? provider;
+            IServiceProvider parent = Package ?? provider;
             return parent == null ? null : parent.GetService(serviceType);
         }
 

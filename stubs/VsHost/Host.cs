@@ -86,7 +86,7 @@ namespace VsHost
         /// the package when target is null; false when no enabled command has that id.</summary>
         public bool InvokeCommand(Guid commandSet, int id, IServiceProvider target = null)
         {
-            MenuCommandService service = (target ?? (IServiceProvider)Package).GetService(typeof(IMenuCommandService)) as MenuCommandService;
+            MenuCommandService service = (target ?? Package).GetService(typeof(IMenuCommandService)) as MenuCommandService;
             MenuCommand command = service == null ? null : service.FindCommand(new CommandID(commandSet, id));
             if (command == null || !command.Enabled)
             {

@@ -41,16 +41,16 @@ namespace Sprofile
 
             StringBuilder html = new StringBuilder();
             html.AppendLine("<!DOCTYPE html>");
-            html.AppendLine("<html><head><meta charset=\"utf-8\"><title>" + E(kernel) + " Kernel Occupancy</title>");
+            html.AppendLine("<html><head><meta charset=\"utf-8\"><title>" + Encode(kernel) + " Kernel Occupancy</title>");
             html.AppendLine("<style>body{font-family:sans-serif;font-size:small}table{border-collapse:collapse}"
                 + "th,td{border:1px solid #999;padding:2px 6px;text-align:left}th{background:#ddd}</style></head><body>");
-            html.AppendLine("<h2>Kernel Occupancy: " + E(kernel) + "</h2>");
-            html.AppendLine("<p>Device: " + E(Get(byKey, "DeviceName")) + "</p>");
-            html.AppendLine("<p><b>Occupancy: " + E(occupancy) + "</b></p>");
+            html.AppendLine("<h2>Kernel Occupancy: " + Encode(kernel) + "</h2>");
+            html.AppendLine("<p>Device: " + Encode(Get(byKey, "DeviceName")) + "</p>");
+            html.AppendLine("<p><b>Occupancy: " + Encode(occupancy) + "</b></p>");
             html.AppendLine("<table><tr><th>Parameter</th><th>Value</th></tr>");
             foreach (KeyValuePair<string, string> parameter in parameters)
             {
-                html.AppendLine("<tr><td>" + E(parameter.Key) + "</td><td>" + E(parameter.Value) + "</td></tr>");
+                html.AppendLine("<tr><td>" + Encode(parameter.Key) + "</td><td>" + Encode(parameter.Value) + "</td></tr>");
             }
             html.AppendLine("</table></body></html>");
 
@@ -64,7 +64,7 @@ namespace Sprofile
             return byKey.TryGetValue(key, out value) ? value : string.Empty;
         }
 
-        private static string E(string text)
+        private static string Encode(string text)
         {
             return WebUtility.HtmlEncode(text);
         }

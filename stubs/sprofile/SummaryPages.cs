@@ -28,7 +28,7 @@ namespace Sprofile
             List<string[]> rows = atp.Calls.GroupBy(c => c.Name)
                 .Select(g => new { Name = g.Key, Count = g.Count(), Total = Ms(atp.Times.Where(t => t.Name == g.Key).Sum(t => (double)(t.CpuEnd - t.CpuStart))) })
                 .OrderByDescending(a => a.Total)
-                .Select(a => new string[] { E(a.Name), a.Count.ToString(), F(a.Total), F(a.Total / a.Count) }).ToList();
+                .Select(a => new string[] { Encode(a.Name), a.Count.ToString(), FormatMs(a.Total), FormatMs(a.Total / a.Count) }).ToList();
             WritePage(prefix + "APISummary.html",
                 new Table("API Summary", new string[] { "API Name", "# Calls", "Total Time (ms)", "Avg Time (ms)" }, rows));
 
@@ -37,12 +37,12 @@ namespace Sprofile
             List<TimedCall> commands = atp.Times.Where(c => c.HasCommand).ToList();
             rows = commands.GroupBy(c => c.ContextId).Select(g => new string[]
             {
-                E(g.Key), E(g.First().ContextName), g.Select(c => c.QueueId).Distinct().Count().ToString(),
-                E(string.Join(", ", g.Select(c => c.Device).Distinct()))
+                Encode(g.Key), Encode(g.First().ContextName), g.Select(c => c.QueueId).Distinct().Count().ToString(),
+                Encode(string.Join(", ", g.Select(c => c.Device).Distinct()))
             }.Concat(CommandCells(g)).ToArray()).ToList();
             List<string[]> queueRows = commands.GroupBy(c => c.QueueId).Select(g => new string[]
             {
-                E(g.Key), E(g.First().QueueName), E(g.First().ContextId), E(g.First().Device)
+                Encode(g.Key), Encode(g.First().QueueName), Encode(g.First().ContextId), Encode(g.First().Device)
             }.Concat(CommandCells(g)).ToArray()).ToList();
             WritePage(prefix + "ContextSummary.html",
                 new Table("Context Summary", new string[] { "Context ID", "Context", "# Queues", "Devices" }.Concat(commandColumns).ToArray(), rows),
@@ -51,8 +51,8 @@ namespace Sprofile
             // Kernels by name and device, longest total first.
             rows = kernels.GroupBy(c => c.Kernel + "\n" + c.Device).OrderByDescending(g => GpuMs(g)).Select(g => new string[]
             {
-                E(g.First().Kernel), E(g.First().Device), g.Count().ToString(), F(GpuMs(g)), F(GpuMs(g) / g.Count()),
-                F(g.Max(c => Ms(c.GpuTime))), F(g.Min(c => Ms(c.GpuTime)))
+                Encode(g.First().Kernel), Encode(g.First().Device), g.Count().ToString(), FormatMs(GpuMs(g)), FormatMs(GpuMs(g) / g.Count()),
+                FormatMs(g.Max(c => Ms(c.GpuTime))), FormatMs(g.Min(c => Ms(c.GpuTime)))
             }).ToList();
             WritePage(prefix + "KernelSummary.html",
                 new Table("Kernel Summary", new string[] { "Kernel Name", "Device", "# Calls", "Total Time (ms)", "Avg Time (ms)", "Max Time (ms)", "Min Time (ms)" }, rows));
@@ -61,8 +61,8 @@ namespace Sprofile
             string page = prefix + "Top10KernelSummary.html";
             rows = kernels.OrderByDescending(c => c.GpuTime).Take(10).Select(c => new string[]
             {
-                Link(page, c.Tid, c.Seq, "timeline", c.Kernel), E(c.Device), c.Tid.ToString(), c.Seq.ToString(),
-                E(c.GlobalSize), E(c.LocalSize), F(Ms(c.GpuTime))
+                Link(page, c.Tid, c.Seq, "timeline", c.Kernel), Encode(c.Device), c.Tid.ToString(), c.Seq.ToString(),
+                Encode(c.GlobalSize), Encode(c.LocalSize), FormatMs(Ms(c.GpuTime))
             }).ToList();
             WritePage(page,
                 new Table("Top 10 Kernel Summary", new string[] { "Kernel Name", "Device", "Thread ID", "Call Index", "Global Work Size", "Work Group Size", "Time (ms)" }, rows));
@@ -70,8 +70,8 @@ namespace Sprofile
             page = prefix + "Top10DataTransferSummary.html";
             rows = transfers.OrderByDescending(c => c.GpuTime).Take(10).Select(c => new string[]
             {
-                Link(page, c.Tid, c.Seq, "timeline", c.CommandName), E(c.Device), c.Tid.ToString(), c.Seq.ToString(),
-                c.Bytes.ToString(), F(Ms(c.GpuTime))
+                Link(page, c.Tid, c.Seq, "timeline", c.CommandName), Encode(c.Device), c.Tid.ToString(), c.Seq.ToString(),
+                c.Bytes.ToString(), FormatMs(Ms(c.GpuTime))
             }).ToList();
             WritePage(page,
                 new Table("Top 10 Data Transfer Summary", new string[] { "Command", "Device", "Thread ID", "Call Index", "Size (bytes)", "Time (ms)" }, rows));
@@ -81,7 +81,7 @@ namespace Sprofile
             page = prefix + "BestPractices.html";
             rows = atp.Calls.Where(c => IsError(c.Result)).Select(c => new string[]
             {
-                c.Tid.ToString(), c.Index.ToString(), Link(page, c.Tid, c.Index, "trace", c.Name), E(c.Result), E(c.Parameters)
+                c.Tid.ToString(), c.Index.ToString(), Link(page, c.Tid, c.Index, "trace", c.Name), Encode(c.Result), Encode(c.Parameters)
             }).ToList();
             if (rows.Count > 0)
             {
@@ -103,8 +103,8 @@ namespace Sprofile
             List<TimedCall> transfers = commands.Where(c => c.IsDataTransfer).ToList();
             return new string[]
             {
-                kernels.Count.ToString(), F(GpuMs(kernels)),
-                transfers.Count.ToString(), transfers.Sum(c => (double)c.Bytes).ToString(CultureInfo.InvariantCulture), F(GpuMs(transfers))
+                kernels.Count.ToString(), FormatMs(GpuMs(kernels)),
+                transfers.Count.ToString(), transfers.Sum(c => (double)c.Bytes).ToString(CultureInfo.InvariantCulture), FormatMs(GpuMs(transfers))
             };
         }
 
@@ -128,12 +128,12 @@ namespace Sprofile
             return Ms(calls.Sum(c => (double)c.GpuTime));
         }
 
-        private static string F(double value)
+        private static string FormatMs(double value)
         {
             return value.ToString("0.00000", CultureInfo.InvariantCulture);
         }
 
-        private static string E(string text)
+        private static string Encode(string text)
         {
             return WebUtility.HtmlEncode(text ?? string.Empty);
         }
@@ -141,7 +141,7 @@ namespace Sprofile
         private static string Link(string page, uint tid, int seqid, string view, string text)
         {
             return string.Format("<a href=\"{0}?tid={1}&amp;seqid={2}&amp;view={3}\">{4}</a>",
-                E(Path.GetFileName(page)), tid, seqid, view, E(text));
+                Encode(Path.GetFileName(page)), tid, seqid, view, Encode(text));
         }
 
         private class Table
@@ -165,18 +165,18 @@ namespace Sprofile
         {
             StringBuilder html = new StringBuilder();
             html.AppendLine("<!DOCTYPE html>");
-            html.AppendLine("<html><head><meta charset=\"utf-8\"><title>" + E(tables[0].Title) + "</title>");
+            html.AppendLine("<html><head><meta charset=\"utf-8\"><title>" + Encode(tables[0].Title) + "</title>");
             html.AppendLine("<style>body{font-family:sans-serif;font-size:small}table{border-collapse:collapse}"
                 + "th,td{border:1px solid #999;padding:2px 6px;text-align:left}th{background:#ddd}</style></head><body>");
             foreach (Table table in tables)
             {
-                html.AppendLine("<h2>" + E(table.Title) + "</h2>");
+                html.AppendLine("<h2>" + Encode(table.Title) + "</h2>");
                 if (table.Rows.Count == 0)
                 {
                     html.AppendLine("<p>None in this trace.</p>");
                     continue;
                 }
-                html.AppendLine("<table><tr><th>" + string.Join("</th><th>", table.Columns.Select(E)) + "</th></tr>");
+                html.AppendLine("<table><tr><th>" + string.Join("</th><th>", table.Columns.Select(Encode)) + "</th></tr>");
                 foreach (string[] row in table.Rows)
                 {
                     html.AppendLine("<tr><td>" + string.Join("</td><td>", row) + "</td></tr>");
