@@ -20,7 +20,7 @@ using EnvDTE80;
 
 namespace LorbeVan.CLProfiler
 {
-    [Guid("cf6fa0dc-b7cf-441f-a3e8-19812763ee6c")]
+    [Guid(GuidList.GuidSessionExplorerWindowString)]
     public class SessionExplorerWindow : ToolWindowPane
     {
         SessionExplorerControl control = null;
@@ -928,7 +928,7 @@ namespace LorbeVan.CLProfiler
         }
     }
 
-    [Guid("876B9FA8-6C67-472f-89C8-BF3D48ECB9FB")]
+    [Guid(GuidList.GuidKernelOccupancyWindowString)]
     public class KernelOccupancyWindow : ToolWindowPane
     {
         KernelOccupancyControl kernelOccupancyControl = null;

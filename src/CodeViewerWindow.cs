@@ -10,7 +10,7 @@ namespace LorbeVan.CLProfiler
     using System.Windows.Forms;
 
     //! @brief encapsulates the a code viewer window
-    [Guid("1EEC0756-93DB-4641-A2E0-EE299D448AB5")]
+    [Guid(GuidList.GuidCodeViewerWindowString)]
     public class CodeViewerWindow : Microsoft.VisualStudio.Shell.ToolWindowPane
     {
         #region Member Variables

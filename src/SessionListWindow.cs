@@ -17,7 +17,7 @@ namespace LorbeVan.CLProfiler
     /// <summary>
     /// This class implements the tool window exposed by this package and hosts a user control.
     /// </summary>
-    [Guid("cf6fa0dc-b7cf-441f-a3e8-19812763ee6c")]
+    [Guid(GuidList.GuidToolWindowPersistanceString)]
     public class SessionListWindow : ToolWindowPane
     {
         // This the user control hosted by the tool window; it is exposed to the base class 

@@ -22,7 +22,7 @@ using AMD.GDTControls;
 
 namespace LorbeVan.CLProfiler
 {
-    [Guid("2CC9A506-A0E1-48c0-A5BF-8B625D323C0F")]
+    [Guid(GuidList.GuidSessionWindowString)]
     public class SessionWindow : ToolWindowPane
     {
         /// <summary>

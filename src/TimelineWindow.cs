@@ -14,7 +14,7 @@ using EnvDTE80;
 
 namespace LorbeVan.CLProfiler
 {
-    [Guid("F8F5813C-97AE-49cf-8A7A-2CC6BE5A3DB5")]
+    [Guid(GuidList.GuidTimelineWindowString)]
     public class TimelineWindow : ToolWindowPane
     {
         private TraceViewWrapper wrapperControl;

@@ -114,7 +114,7 @@ namespace LorbeVan.CLProfiler
             // The key defined is actually 'CodeBase' but this value is the entire path including executable
             // and thus will break when opened with a ProcessStartInfo.WorkingDirectory.  Instead we get the 
             // dirname of the 'CodeBase'.
-            string Subkey = @"Software\Microsoft\VisualStudio\9.0\Packages\{8f386c9b-57e6-492f-8738-d7179f53b15c}";
+            string Subkey = @"Software\Microsoft\VisualStudio\9.0\Packages\{" + GuidList.GuidCLProfilerPkgString + "}";
             string strCodeBase;
             
             // The machine-wide registration is checked first and the per-user hive is the
