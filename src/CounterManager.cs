@@ -319,9 +319,6 @@ namespace LorbeVan.CLProfiler
                             capturedCount++;
                         }
                     }
-
-
-                    textwriter.Close();
                 }
             }
             catch
@@ -509,9 +506,8 @@ namespace LorbeVan.CLProfiler
                     return false;
                 }
 
-                TextReader textreader = new StreamReader(defaultCounterFile);
                 List<string> lines = new List<string>();
-                using (textreader)
+                using (TextReader textreader = new StreamReader(defaultCounterFile))
                 {
                     while (textreader.Peek() >= 0)
                     {
@@ -521,7 +517,6 @@ namespace LorbeVan.CLProfiler
                             lines.Add(strLine);
                         }
                     }
-                    textreader.Close();
                 }
                 // During construction the flag list is empty, so every flag is appended. If called
                 // again, existing flags are overwritten in place.

@@ -328,7 +328,6 @@ namespace LorbeVan.CLProfiler
                             }
                         }
                     }
-                    tr.Close();
                 }
             }
             catch (Exception exc)
@@ -366,7 +365,6 @@ namespace LorbeVan.CLProfiler
                             }
                         }
                     }
-                    tw.Close();
                 }
             }
             catch (Exception exc)

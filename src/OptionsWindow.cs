@@ -378,8 +378,6 @@ namespace LorbeVan.CLProfiler
                             }
                         }
                     }
-
-                    reader.Close();
                 }
 
                 return true;
@@ -413,8 +411,6 @@ namespace LorbeVan.CLProfiler
                              }
                         }
                     }
-
-                    writer.Close();
                 }
 
                 return true;
