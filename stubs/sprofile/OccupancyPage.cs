@@ -7,7 +7,6 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Net;
 using System.Text;
 
 namespace Sprofile
@@ -39,18 +38,14 @@ namespace Sprofile
                 occupancy = percent < 0 ? "not available" : percent.ToString("0.##", CultureInfo.CurrentCulture) + "%";
             }
 
-            StringBuilder html = new StringBuilder();
-            html.AppendLine("<!DOCTYPE html>");
-            html.AppendLine("<html><head><meta charset=\"utf-8\"><title>" + Encode(kernel) + " Kernel Occupancy</title>");
-            html.AppendLine("<style>body{font-family:sans-serif;font-size:small}table{border-collapse:collapse}"
-                + "th,td{border:1px solid #999;padding:2px 6px;text-align:left}th{background:#ddd}</style></head><body>");
-            html.AppendLine("<h2>Kernel Occupancy: " + Encode(kernel) + "</h2>");
-            html.AppendLine("<p>Device: " + Encode(Get(byKey, "DeviceName")) + "</p>");
-            html.AppendLine("<p><b>Occupancy: " + Encode(occupancy) + "</b></p>");
+            StringBuilder html = SummaryPages.Head(kernel + " Kernel Occupancy");
+            html.AppendLine("<h2>Kernel Occupancy: " + SummaryPages.Encode(kernel) + "</h2>");
+            html.AppendLine("<p>Device: " + SummaryPages.Encode(Get(byKey, "DeviceName")) + "</p>");
+            html.AppendLine("<p><b>Occupancy: " + SummaryPages.Encode(occupancy) + "</b></p>");
             html.AppendLine("<table><tr><th>Parameter</th><th>Value</th></tr>");
             foreach (KeyValuePair<string, string> parameter in parameters)
             {
-                html.AppendLine("<tr><td>" + Encode(parameter.Key) + "</td><td>" + Encode(parameter.Value) + "</td></tr>");
+                html.AppendLine("<tr><td>" + SummaryPages.Encode(parameter.Key) + "</td><td>" + SummaryPages.Encode(parameter.Value) + "</td></tr>");
             }
             html.AppendLine("</table></body></html>");
 
@@ -62,11 +57,6 @@ namespace Sprofile
         {
             string value;
             return byKey.TryGetValue(key, out value) ? value : string.Empty;
-        }
-
-        private static string Encode(string text)
-        {
-            return WebUtility.HtmlEncode(text);
         }
     }
 }

@@ -133,9 +133,22 @@ namespace Sprofile
             return value.ToString("0.00000", CultureInfo.InvariantCulture);
         }
 
-        private static string Encode(string text)
+        internal static string Encode(string text)
         {
             return WebUtility.HtmlEncode(text ?? string.Empty);
+        }
+
+        /// <summary>
+        /// The start of a page with this title, up to its body.
+        /// </summary>
+        internal static StringBuilder Head(string title)
+        {
+            StringBuilder html = new StringBuilder();
+            html.AppendLine("<!DOCTYPE html>");
+            html.AppendLine("<html><head><meta charset=\"utf-8\"><title>" + Encode(title) + "</title>");
+            html.AppendLine("<style>body{font-family:sans-serif;font-size:small}table{border-collapse:collapse}"
+                + "th,td{border:1px solid #999;padding:2px 6px;text-align:left}th{background:#ddd}</style></head><body>");
+            return html;
         }
 
         private static string Link(string page, uint tid, int seqid, string view, string text)
@@ -163,11 +176,7 @@ namespace Sprofile
         /// </summary>
         private static void WritePage(string path, params Table[] tables)
         {
-            StringBuilder html = new StringBuilder();
-            html.AppendLine("<!DOCTYPE html>");
-            html.AppendLine("<html><head><meta charset=\"utf-8\"><title>" + Encode(tables[0].Title) + "</title>");
-            html.AppendLine("<style>body{font-family:sans-serif;font-size:small}table{border-collapse:collapse}"
-                + "th,td{border:1px solid #999;padding:2px 6px;text-align:left}th{background:#ddd}</style></head><body>");
+            StringBuilder html = Head(tables[0].Title);
             foreach (Table table in tables)
             {
                 html.AppendLine("<h2>" + Encode(table.Title) + "</h2>");
